@@ -1,6 +1,6 @@
 using System.Data;
 using System.Linq;
-using Sql;
+using static Sql;
 using DataModel;
 
 ///<summary>

@@ -1,5 +1,5 @@
 using Common;
-using Sql;
+using static Sql;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics.Eventing.Reader;
@@ -79,8 +79,11 @@ public class MemberVersion : Sql.IdObject<MemberVersion>
         Sql.BaseObject<MemberVersion>.List_t mvl = new Sql.BaseObject<MemberVersion>.List_t();
         bool succ = Sql.BaseObject<MemberVersion>.LoadList(SqlMacros.QueryCommand("select * from member_versions", conn), mvl);
         foreach (var mv in mvl)
-        {
             Add(mv);
+        // The CP entries are made once every row is in, so each finds its MV row whatever the
+        // row order.
+        foreach (var mv in mvl)
+        {
             //---- CAPITATED ---
             if (mv.Id == 0 && mv.Code == "F5588")
             {

@@ -35,3 +35,97 @@ CREATE TABLE IF NOT EXISTS history (
   date DATETIME NOT NULL,
   KEY (record, type)
 );
+
+CREATE TABLE IF NOT EXISTS clients (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  firstName VARCHAR(100) NULL, lastName VARCHAR(100) NULL, midName VARCHAR(100) NULL,
+  d_referral DATE NULL, d_contact DATE NULL, d_admission DATE NULL, d_sof DATE NULL,
+  d_discharge DATE NULL, d_birth DATE NULL, real_birthday DATE NULL,
+  address VARCHAR(200) NULL, city VARCHAR(100) NULL, room VARCHAR(50) NULL, state VARCHAR(20) NULL,
+  zip VARCHAR(20) NULL, county INT NULL,
+  phone1 VARCHAR(50) NULL, phone2 VARCHAR(50) NULL, phoneext1 VARCHAR(20) NULL, phoneext2 VARCHAR(20) NULL,
+  sex INT NULL, marital INT NULL, race INT NULL, culture INT NULL, language VARCHAR(100) NULL,
+  doctor INT NULL, nurse INT NULL, nurse1 INT NULL, pharmacy INT NULL, casemanager INT NULL,
+  hospital1 INT NULL, hospital2 INT NULL,
+  ssn VARCHAR(20) NULL, medicaid VARCHAR(30) NULL, medicare VARCHAR(30) NULL,
+  medicaidA VARCHAR(30) NULL, medicaidB VARCHAR(30) NULL, medicaidC VARCHAR(30) NULL, medicaidD VARCHAR(30) NULL,
+  privInsurance VARCHAR(200) NULL, indigent INT NULL, privpay INT NULL,
+  allergies TEXT NULL, advDir INT NULL, livWill INT NULL, admission VARCHAR(200) NULL,
+  r_address VARCHAR(200) NULL, r_city VARCHAR(100) NULL, r_room VARCHAR(50) NULL, r_state VARCHAR(20) NULL,
+  r_zip VARCHAR(20) NULL, r_county INT NULL, mapaddress VARCHAR(300) NULL,
+  group_1 INT NULL, codes VARCHAR(200) NULL, specmark INT UNSIGNED NULL, remoteId INT NULL
+);
+
+-- value: 1 Enrolled, 0 Discharged.
+CREATE TABLE IF NOT EXISTS client_enroll (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL, date DATE NOT NULL, value INT UNSIGNED NOT NULL,
+  userupdate VARCHAR(100) NULL, KEY (client)
+);
+
+-- value: 1 Hold On, 0 Hold Off.
+CREATE TABLE IF NOT EXISTS client_hold (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL, date DATE NOT NULL, value INT UNSIGNED NOT NULL,
+  userupdate VARCHAR(100) NULL, KEY (client)
+);
+
+CREATE TABLE IF NOT EXISTS client_ccp (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL, date DATE NOT NULL, dateto DATE NULL,
+  pcp VARCHAR(200) NULL, smi VARCHAR(200) NULL, symp TEXT NULL, KEY (client)
+);
+
+CREATE TABLE IF NOT EXISTS client_ccp_records (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  owner INT UNSIGNED NOT NULL, code VARCHAR(50) NOT NULL, value TEXT NULL, KEY (owner)
+);
+
+-- dateto is the day before the next schedule starts, worked out on loading.
+CREATE TABLE IF NOT EXISTS client_schedule (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL, date DATE NOT NULL, dateto DATE NULL, KEY (client)
+);
+
+-- weekplan: 7 characters from Sunday, H on a scheduled day; start: its time of day is used.
+CREATE TABLE IF NOT EXISTS client_schedule_lines (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  owner INT UNSIGNED NOT NULL, sort INT NOT NULL DEFAULT 0, totallen INT UNSIGNED NOT NULL DEFAULT 0,
+  monthlimit INT UNSIGNED NOT NULL DEFAULT 0, start DATETIME NULL, weekplan VARCHAR(7) NULL,
+  employee INT UNSIGNED NULL, code VARCHAR(20) NULL, KEY (owner)
+);
+
+CREATE TABLE IF NOT EXISTS client_tbtest (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL, date DATE NOT NULL, xray INT NOT NULL DEFAULT 0, result INT NOT NULL DEFAULT 0,
+  KEY (client)
+);
+
+-- The agency's programs; type: 0 SELRABEX, 1 RN, 2 Hourly, 3 Certificated, 4 Authorized.
+CREATE TABLE IF NOT EXISTS providers (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  alias VARCHAR(50) NULL, name VARCHAR(200) NULL, city VARCHAR(100) NULL, providerid VARCHAR(50) NULL,
+  type INT NOT NULL DEFAULT 0
+);
+
+-- Copies of the cloud clients' diagnoses, programs and medications; client is the remote id.
+CREATE TABLE IF NOT EXISTS client_icd (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT NOT NULL, startdate DATE NOT NULL, icd VARCHAR(500) NULL, KEY (client)
+);
+
+CREATE TABLE IF NOT EXISTS client_lockin_providers (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT NOT NULL, date DATE NOT NULL, lockinprovider INT NULL, KEY (client)
+);
+
+CREATE TABLE IF NOT EXISTS client_medications (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT NOT NULL, date DATE NOT NULL, KEY (client)
+);
+
+CREATE TABLE IF NOT EXISTS client_medication_lines (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  medication INT UNSIGNED NOT NULL, name VARCHAR(200) NULL, dose VARCHAR(100) NULL,
+  route VARCHAR(100) NULL, comment VARCHAR(500) NULL, KEY (medication)
+);

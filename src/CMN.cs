@@ -163,3 +163,14 @@ namespace CMN
         }
     }
 }
+
+namespace CMN
+{
+    /// <summary>
+    /// A record whose table is named once for its type, in DBTable.
+    /// </summary>
+    public class DBItem<T> : Sql.IdObject<T> where T : Sql.BaseObject<T>
+    {
+        public static new string DBTable;
+    }
+}

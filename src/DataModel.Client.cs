@@ -99,7 +99,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
 
     #region Lists
 
-    public List<KDC.DomainModel.ClientMedication> Medications { get; set; }
+    public List<KDC.DomainModel.ClientMedication> Medications { get; set; } = new List<KDC.DomainModel.ClientMedication>();
 
     public EligibilityStatus EligibilityStatus { get; set; }
     public KDC.DomainModel.Common.ClientPA LastPA { get; set; }
@@ -945,10 +945,10 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
     {
         get
         {
-            DTime d = getDate("real_birthday");
+            DTime d = getDate("RealBirthday");
             return d == null ? (DateTime?)null : d.Date;
         }
-        set { this.set("real_birthday", value == null ? null : new DTime(value.Value)); }
+        set { this.set("RealBirthday", value == null ? null : new DTime(value.Value)); }
     }
 
     /// <summary>
@@ -2319,25 +2319,25 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
 
         public class Line : Sql.IdObject<Line>
         {
-            static CMN.DBItem<CMN.DictItem>.Dict_t mltInfo_;
+            static CMN.DBItem<DataModel.DictItem>.Dict_t mltInfo_;
             static void init_mlt()
             {
                 if (mltInfo_ == null)
                 {
-                    mltInfo_ = new CMN.DBItem<CMN.DictItem>.Dict_t();
-                    mltInfo_.Add((uint)MonthLimitType.All, CMN.DictItem.Special((uint)MonthLimitType.All, ""));
-                    mltInfo_.Add((uint)MonthLimitType.One, CMN.DictItem.Special((uint)MonthLimitType.One, "One"));
-                    mltInfo_.Add((uint)MonthLimitType.OneFirst, CMN.DictItem.Special((uint)MonthLimitType.OneFirst, "First"));
-                    mltInfo_.Add((uint)MonthLimitType.OneLast, CMN.DictItem.Special((uint)MonthLimitType.OneLast, "Last"));
-                    mltInfo_.Add((uint)MonthLimitType.Two, CMN.DictItem.Special((uint)MonthLimitType.Two, "Two"));
-                    mltInfo_.Add((uint)MonthLimitType.Two13, CMN.DictItem.Special((uint)MonthLimitType.Two13, "First, Third"));
-                    mltInfo_.Add((uint)MonthLimitType.Two24, CMN.DictItem.Special((uint)MonthLimitType.Two24, "Second, Forth"));
+                    mltInfo_ = new CMN.DBItem<DataModel.DictItem>.Dict_t();
+                    mltInfo_.Add((uint)MonthLimitType.All, DataModel.DictItem.Special((uint)MonthLimitType.All, ""));
+                    mltInfo_.Add((uint)MonthLimitType.One, DataModel.DictItem.Special((uint)MonthLimitType.One, "One"));
+                    mltInfo_.Add((uint)MonthLimitType.OneFirst, DataModel.DictItem.Special((uint)MonthLimitType.OneFirst, "First"));
+                    mltInfo_.Add((uint)MonthLimitType.OneLast, DataModel.DictItem.Special((uint)MonthLimitType.OneLast, "Last"));
+                    mltInfo_.Add((uint)MonthLimitType.Two, DataModel.DictItem.Special((uint)MonthLimitType.Two, "Two"));
+                    mltInfo_.Add((uint)MonthLimitType.Two13, DataModel.DictItem.Special((uint)MonthLimitType.Two13, "First, Third"));
+                    mltInfo_.Add((uint)MonthLimitType.Two24, DataModel.DictItem.Special((uint)MonthLimitType.Two24, "Second, Fourth"));
                 }
             }
             /// <summary>
             /// The labels are built once and then looked up by type.
             /// </summary>
-            public static CMN.DictItem MonthLimit(MonthLimitType type)
+            public static DataModel.DictItem MonthLimit(MonthLimitType type)
             {
                 init_mlt();
                 return mltInfo_[(uint)type];

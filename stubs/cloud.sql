@@ -2,3 +2,34 @@
 -- holds the tables the program's cloud facades read and write.
 CREATE DATABASE IF NOT EXISTS cloud CHARACTER SET utf8mb4;
 USE cloud;
+
+-- header: 1 Counties, 2 Genders, 3 Races, 4 Marital statuses.
+CREATE TABLE IF NOT EXISTS lookup_values (
+  id INT NOT NULL, header INT NOT NULL, value VARCHAR(200) NOT NULL, abbreviation VARCHAR(20) NULL,
+  sort INT NOT NULL DEFAULT 0, PRIMARY KEY (header, id)
+);
+
+CREATE TABLE IF NOT EXISTS hospitals (
+  id INT AUTO_INCREMENT PRIMARY KEY, name VARCHAR(200) NOT NULL
+);
+
+-- The cloud's programs; dbid is the program's id in the agency's local providers table.
+CREATE TABLE IF NOT EXISTS lockin_providers (
+  id INT AUTO_INCREMENT PRIMARY KEY, shortname VARCHAR(50) NOT NULL, name VARCHAR(200) NULL, dbid INT NULL
+);
+
+-- unittype: 0 15 minutes, 1 30 minutes, 2 hours.
+CREATE TABLE IF NOT EXISTS billing_info (
+  id INT AUTO_INCREMENT PRIMARY KEY, medicaid VARCHAR(30) NOT NULL, date DATE NOT NULL,
+  providertype INT NOT NULL, unittype INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS icd10_codes (
+  code VARCHAR(20) PRIMARY KEY, name VARCHAR(300) NOT NULL
+);
+
+-- client is the cloud client's id.
+CREATE TABLE IF NOT EXISTS client_emergency_rooms (
+  id INT AUTO_INCREMENT PRIMARY KEY, client INT NOT NULL, date DATE NOT NULL,
+  hospital VARCHAR(200) NULL, reason VARCHAR(500) NULL
+);

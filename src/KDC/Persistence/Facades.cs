@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using KDC.DomainModel;
+using KDC.DomainModel.Billing;
+using KDC.DomainModel.Cloud.Common;
+using KDC.DomainModel.Common;
+
+namespace KDC.Persistence.Facade.Cloud.Common
+{
+    /// <summary>
+    /// Diagnosis sets of cloud clients, as copied to the database the caller's connection reaches.
+    /// </summary>
+    public static class ClientICDFacade
+    {
+        public static IEnumerable<ClientICD> Load(IDbConnection conn, List<int> remoteIds)
+        {
+            return Rows.Read(conn, "select * from client_icd where client in (" + Rows.IdList(remoteIds) + ")",
+                r => new ClientICD { Id = (int)Rows.Int(r, "id"), ClientId = (int)Rows.Int(r, "client"), StartDate = Convert.ToDateTime(r["startdate"]), ICD = Rows.Str(r, "icd") });
+        }
+    }
+
+    /// <summary>
+    /// Program assignments of cloud clients, through the caller's connection.
+    /// </summary>
+    public static class ClientLockInProviderFacade
+    {
+        public static IEnumerable<ClientLockInProvider> Load(IDbConnection conn, List<int> remoteIds)
+        {
+            return Rows.Read(conn, "select * from client_lockin_providers where client in (" + Rows.IdList(remoteIds) + ")",
+                r => new ClientLockInProvider { Id = (int)Rows.Int(r, "id"), ClientId = (int)Rows.Int(r, "client"), Date = Convert.ToDateTime(r["date"]), LockInProviderId = Rows.Int(r, "lockinprovider") });
+        }
+    }
+
+    /// <summary>
+    /// Medication profiles of cloud clients with their lines, through the caller's connection.
+    /// </summary>
+    public static class ClientMedicationFacade
+    {
+        public static IEnumerable<ClientMedication> Load(IDbConnection conn, List<int> remoteIds)
+        {
+            List<ClientMedication> ls = Rows.Read(conn, "select * from client_medications where client in (" + Rows.IdList(remoteIds) + ")",
+                r => new ClientMedication { Id = (int)Rows.Int(r, "id"), ClientId = (int)Rows.Int(r, "client"), Date = Convert.ToDateTime(r["date"]) });
+            var lines = Rows.Read(conn, "select * from client_medication_lines where medication in (" + Rows.IdList(ls.Select(x => x.Id)) + ") order by id",
+                r => new { Medication = (int)Rows.Int(r, "medication"), Line = new ClientMedicationLine { Name = Rows.Str(r, "name"), Dose = Rows.Str(r, "dose"), Route = Rows.Str(r, "route"), Comment = Rows.Str(r, "comment") } });
+            foreach (ClientMedication m in ls)
+                m.Lines = lines.Where(x => x.Medication == m.Id).Select(x => x.Line).ToList();
+            return ls;
+        }
+    }
+
+    public static class ClientBillingInfoFacade
+    {
+        /// <summary>
+        /// The unit of the latest billing info for the Medicaid number and provider type on date;
+        /// 15 minutes when there is none.
+        /// </summary>
+        public static PCSUnitType GetUnitType(string medicaid, DateTime date, MedicaidProviderType providerType)
+        {
+            IDbConnection conn = KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection;
+            List<int> units = Rows.Read(conn, "select unittype from billing_info where medicaid = @p0 and providertype = @p1 and date <= @p2 order by date desc limit 1",
+                r => (int)Rows.Int(r, "unittype"), medicaid, (int)providerType, date.Date);
+            return units.Count == 0 ? PCSUnitType.UNIT_15_MIN : (PCSUnitType)units[0];
+        }
+    }
+
+    public static class LookupFacade
+    {
+        /// <summary>
+        /// The values of a lookup of the cloud service; with a value id, only that value.
+        /// </summary>
+        public static IEnumerable<LookupValue> GetValues(int lookupHeaderId, int? lookupValueId = null)
+        {
+            IDbConnection conn = KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection;
+            return Rows.Read(conn, "select * from lookup_values where header = @p0 and (@p1 is null or id = @p1)",
+                r => new LookupValue { LookupValueId = (int)Rows.Int(r, "id"), LookupHeaderId = lookupHeaderId, Value = Rows.Str(r, "value"), Abbreviation = Rows.Str(r, "abbreviation"), Sort = Rows.Int(r, "sort") ?? 0 },
+                lookupHeaderId, lookupValueId);
+        }
+    }
+}
+
+namespace KDC.Persistence.Billing
+{
+    public static class LockInProviderFacade
+    {
+        /// <summary>
+        /// The cloud program with that id; null for none or an unknown id.
+        /// </summary>
+        public static LockInProvider Get(int? lockInProviderId)
+        {
+            if (lockInProviderId == null) return null;
+            IDbConnection conn = KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection;
+            return Rows.Read(conn, "select * from lockin_providers where id = @p0",
+                r => new LockInProvider { LockInProviderId = (int)Rows.Int(r, "id"), ShortName = Rows.Str(r, "shortname"), Name = Rows.Str(r, "name"), DbId = Rows.Int(r, "dbid") },
+                lockInProviderId.Value).FirstOrDefault();
+        }
+    }
+}
+
+namespace KDC.Persistence.Common
+{
+    public static class ClientICD10Service
+    {
+        /// <summary>
+        /// The codes of a diagnosis set in their order; with names, each named from the cloud's
+        /// ICD-10 list. No codes for a null or empty set.
+        /// </summary>
+        public static ClientICD10[] FromString(string icd, bool withNames)
+        {
+            List<ClientICD10> codes = (icd ?? "").Split(',', ';').Select(x => x.Trim()).Where(x => x != "")
+                .Select(x => new ClientICD10 { PointCode = x, Name = "" }).ToList();
+            if (withNames && codes.Count > 0)
+            {
+                IDbConnection conn = KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection;
+                foreach (ClientICD10 c in codes)
+                    c.Name = Rows.Read(conn, "select name from icd10_codes where code = @p0", r => Rows.Str(r, "name"), c.PointCode).FirstOrDefault() ?? "";
+            }
+            return codes.ToArray();
+        }
+    }
+}
+
+namespace KDC.Persistence.Facade.LocalCloud
+{
+    public static class BCS
+    {
+        /// <summary>
+        /// Every client column; callers add their own where and order by.
+        /// </summary>
+        public const string SelectClientsQuery = "select * from clients";
+    }
+}

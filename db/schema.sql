@@ -129,3 +129,54 @@ CREATE TABLE IF NOT EXISTS client_medication_lines (
   medication INT UNSIGNED NOT NULL, name VARCHAR(200) NULL, dose VARCHAR(100) NULL,
   route VARCHAR(100) NULL, comment VARCHAR(500) NULL, KEY (medication)
 );
+
+-- status: 0 None, 1 Planned, 2 Visited, 3 Billable, 4 Cancelled, 5 Volonteer; a shift is its step
+-- (3 for 30 minutes, 4 for 15), its start and its length (len) in steps.
+CREATE TABLE IF NOT EXISTS selrabex_visits (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL DEFAULT 0, employee INT UNSIGNED NULL, date DATE NOT NULL,
+  status INT UNSIGNED NOT NULL DEFAULT 0, step INT UNSIGNED NULL, start TIME NULL, len INT UNSIGNED NOT NULL DEFAULT 0,
+  warning INT NOT NULL DEFAULT 0, billingrate FLOAT NULL, code VARCHAR(20) NULL, subType INT NOT NULL DEFAULT 0,
+  letter INT UNSIGNED NULL, creason INT UNSIGNED NULL, comment VARCHAR(500) NULL,
+  KEY (date), KEY (client), KEY (employee)
+);
+
+-- adm: the RN visit's subtype; len counts minutes for an unlisted unit (step 2).
+CREATE TABLE IF NOT EXISTS rn_visits (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL DEFAULT 0, employee INT UNSIGNED NULL, cosignemployee INT UNSIGNED NULL,
+  date DATE NOT NULL, status INT UNSIGNED NOT NULL DEFAULT 0, adm INT UNSIGNED NOT NULL DEFAULT 0,
+  step INT UNSIGNED NULL, start TIME NULL, len INT UNSIGNED NOT NULL DEFAULT 0, warning INT NOT NULL DEFAULT 0,
+  letter INT UNSIGNED NULL, creason INT UNSIGNED NULL,
+  KEY (date), KEY (client), KEY (employee)
+);
+
+-- Days of a client edited by hand, which visit generation skips.
+CREATE TABLE IF NOT EXISTS visits_custom (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL, date DATE NOT NULL, userId INT UNSIGNED NULL, KEY (date)
+);
+
+CREATE TABLE IF NOT EXISTS cancel_reasons (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  code VARCHAR(20) NOT NULL, name VARCHAR(200) NOT NULL
+);
+
+-- The agency's employees, and their applications and enrollments by department (this
+-- program's department is 3; dep_enroll value: 1 Enrolled, 0 Discharged).
+CREATE TABLE IF NOT EXISTS personal.employees (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  firstname VARCHAR(100) NULL, lastname VARCHAR(100) NULL, midname VARCHAR(100) NULL,
+  email VARCHAR(200) NULL, phone1 VARCHAR(50) NULL, phone2 VARCHAR(50) NULL,
+  selrabex_visit INT NOT NULL DEFAULT 0, app_changed DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS personal.dep_application (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  department INT NOT NULL, employee INT UNSIGNED NOT NULL, date DATE NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS personal.dep_enroll (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  date DATE NOT NULL, employee INT UNSIGNED NOT NULL, department INT NOT NULL, value INT UNSIGNED NOT NULL DEFAULT 1
+);

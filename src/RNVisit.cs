@@ -7,7 +7,7 @@ using Common;
 using CMN;
 using KDC.DomainModel.Cloud.PCS;
 using RegDoc;
-using Sql;
+using static Sql;
 
 /// <summary>
 /// Supervisory nurse visit row in rn_visits. Date is stored day-only, and the time of day lives in
@@ -20,7 +20,7 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
     public SVStatus? SVStatus { get; set; }
     public VSVForm ADHSV { get; set; }
     public VSVForm PCSSV { get; set; }
-    public override uint GetHistoryType() { return (uint)Hist.Types.RN_Visit; }
+    public override uint GetHistoryType() { return (uint)HistoryRecord.HistoryType.RN_Visit; }
 
     public DateTime GetDate()
     {
@@ -143,8 +143,8 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
                             var end = rnpi.Visit.Date.AddDays(rnpi.Interval);
                             // Enrollment is checked at the due date, not at the visit date, so a
                             // client discharged by then is not flagged.
-                            var enr = cln.EnrollDate(end);
-                            var dis = cln.DischargeDate(end);
+                            var enr = cln.EnrollDate(end, false);
+                            var dis = cln.DischargeDate(end, false);
                             if (enr != null && dis == null)
                             {
                                 rnpi.Missing = rnpi.Visit.Date.AddDays(rnpi.Interval);
@@ -725,7 +725,7 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
                 @set("start", value.StartTime);
                 // For unlisted units the length is recomputed as the minutes from start to end, so
                 // the caller's Shift object is changed too. For example, 09:00 to 10:30 gives 90.
-                if (value.Step == StepTypeValue.UNLISTED_UNIT)
+                if (value.Step == Common.StepType.Type.Unlisted)
                 {
                     value.Length = (uint)(value.EndTime.TotalMinutes - value.StartTime.TotalMinutes);
                 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-using Sql;
+using static Sql;
 using DataModel;
 using Common;
 using Billing;
@@ -142,6 +142,12 @@ public class ReportFilter
         programs_ = ProgramDepend.Several;
     }
 
+    public void SetProgramsDepend(CheckedListBox programs)
+    {
+        SeveralPrograms_ = programs;
+        programs_ = ProgramDepend.Several;
+    }
+
     public void SetProgramsDepend(ComboBox program)
     {
         ProgramSingle_combo = program;
@@ -226,8 +232,7 @@ public class ReportFilter
     CheckedListBox SeveralPrograms_ = null;
 
     /// <summary>
-    /// Empty unless SeveralPrograms_ is set; the checkbox overload of SetProgramsDepend does not
-    /// set it.
+    /// The programs checked in the list handed to SetProgramsDepend; empty without one.
     /// </summary>
     public List<uint> SeveralPrograms
     {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 
-using Sql;
+using static Sql;
 using Common;
 using System.Drawing.Drawing2D;
 using Billing;
@@ -288,12 +288,11 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
 
     public bool InvalidUnitType { get; set; }
     /// <summary>
-    /// A visit with no shift counts as invalid; Shift is null when step or units are 0, checked
-    /// first through EmployeeId and ClientId order.
+    /// A visit with no shift counts as invalid; Shift is null when step or units are 0.
     /// </summary>
     public bool IsInvalid {
         get {
-            if (EmployeeId == 0 || ClientId == 0 || Status == Statuses.None || Shift.Length == 0 || InvalidUnitType)
+            if (EmployeeId == 0 || ClientId == 0 || Status == Statuses.None || Shift == null || InvalidUnitType)
                 return true;
 
             return false;
@@ -576,7 +575,7 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
 
                             // For personal unit type, step 3 becomes step 4 with twice the units;
                             // 4 units of step 3 become 8 of step 4.
-                            if (unitType == PCSUnitType.Personal)
+                            if (unitType == PCSUnitType.UNIT_15_MIN)
                             {
                                 if (visit.Step == 3)
                                 {

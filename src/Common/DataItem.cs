@@ -148,9 +148,13 @@ namespace Common
     /// </summary>
     public class StepType
     {
+        /// <summary>
+        /// Stored step numbers; an unlisted unit counts minutes.
+        /// </summary>
         public enum Type
         {
             Hour = 1,
+            Unlisted = 2,
             Min30 = 3,
             Min15 = 4,
         }
@@ -161,6 +165,7 @@ namespace Common
         public static readonly Dictionary<Type, StepType> Steps = new Dictionary<Type, StepType>
         {
             { Type.Hour, new StepType { Step = Type.Hour, Time = TimeSpan.FromHours(1) } },
+            { Type.Unlisted, new StepType { Step = Type.Unlisted, Time = TimeSpan.FromMinutes(1) } },
             { Type.Min30, new StepType { Step = Type.Min30, Time = TimeSpan.FromMinutes(30) } },
             { Type.Min15, new StepType { Step = Type.Min15, Time = TimeSpan.FromMinutes(15) } },
         };

@@ -147,3 +147,24 @@ namespace KDC.DomainModel.Cloud.Common
     {
     }
 }
+
+namespace KDC.DomainModel.Cloud.PCS
+{
+    /// <summary>
+    /// The state of a supervisory visit form in the cloud.
+    /// </summary>
+    public enum SVStatus
+    {
+        Draft = 2,
+        Published = 3,
+        Signed = 4,
+        Expired = 5,
+    }
+
+    /// <summary>
+    /// A supervisory visit form of the cloud service; the program only carries it.
+    /// </summary>
+    public class VSVForm
+    {
+    }
+}

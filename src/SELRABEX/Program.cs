@@ -20,6 +20,8 @@ Commands:";
             MemberVersion.Load(conn);
             Billing.MedicaidProvider.Load(conn);
             Client.LoadAll();
+            Employee.LoadAll(conn);
+            CancelReason.Load(conn);
 
             string command = args.Length > 0 ? args[0] : "";
             switch (command)

@@ -34,7 +34,8 @@ public static class Db
     {
         foreach (string t in new[] { "clients", "client_enroll", "client_hold", "client_ccp", "client_ccp_records", "client_schedule",
             "client_schedule_lines", "client_tbtest", "client_icd", "client_lockin_providers", "client_medications",
-            "client_medication_lines", "history", "providers" })
+            "client_medication_lines", "history", "providers", "selrabex_visits", "rn_visits", "visits_custom", "cancel_reasons",
+            "personal.employees", "personal.dep_enroll", "personal.dep_application" })
             Exec("delete from " + t);
         foreach (string t in new[] { "lookup_values", "hospitals", "lockin_providers", "billing_info", "icd10_codes", "client_emergency_rooms" })
             CloudExec("delete from " + t);
@@ -43,5 +44,7 @@ public static class Db
         Client.Init();
         Billing.MedicaidProvider.Load(Conn);
         Client.LoadAll(true);
+        Employee.LoadAll(Conn);
+        CancelReason.Load(Conn);
     }
 }

@@ -180,3 +180,21 @@ CREATE TABLE IF NOT EXISTS personal.dep_enroll (
   id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
   date DATE NOT NULL, employee INT UNSIGNED NOT NULL, department INT NOT NULL, value INT UNSIGNED NOT NULL DEFAULT 1
 );
+
+-- Supervisory visit forms of a client on a date (SELRABEX.SVVisit), with their fields by name:
+-- date fields in sv_visits_d, text fields in sv_visits_s.
+CREATE TABLE IF NOT EXISTS sv_visits (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL, date DATE NOT NULL, userrecord INT UNSIGNED NULL, daterecord DATETIME NULL,
+  KEY (client, date)
+);
+
+CREATE TABLE IF NOT EXISTS sv_visits_d (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  visit INT UNSIGNED NOT NULL, name VARCHAR(100) NOT NULL, value DATE NOT NULL, KEY (visit)
+);
+
+CREATE TABLE IF NOT EXISTS sv_visits_s (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  visit INT UNSIGNED NOT NULL, name VARCHAR(100) NOT NULL, value TEXT NULL, KEY (visit)
+);

@@ -33,3 +33,15 @@ CREATE TABLE IF NOT EXISTS client_emergency_rooms (
   id INT AUTO_INCREMENT PRIMARY KEY, client INT NOT NULL, date DATE NOT NULL,
   hospital VARCHAR(200) NULL, reason VARCHAR(500) NULL
 );
+
+-- Nurse visits the program sends and takes back. visitid is the program's RN visit id; status:
+-- 1 Prepared, 2 Completed (the nurse filled svform in), 3 Closed; the forms and the context are
+-- JSON.
+CREATE TABLE IF NOT EXISTS nurse_visits (
+  id INT AUTO_INCREMENT PRIMARY KEY, visitid INT NOT NULL, medicaid VARCHAR(30) NULL,
+  visitdate DATE NOT NULL, previousvisitdate DATE NULL, firstname VARCHAR(100) NULL,
+  lastname VARCHAR(100) NULL, middlename VARCHAR(100) NULL, address VARCHAR(300) NULL,
+  dob DATE NOT NULL, status INT NOT NULL, email VARCHAR(200) NULL, previoussvform LONGTEXT NULL,
+  context LONGTEXT NULL, svform LONGTEXT NULL, username VARCHAR(100) NULL, sent DATETIME NULL,
+  KEY (visitid), KEY (status)
+);

@@ -6,7 +6,9 @@ namespace SELRABEX
     static class Program
     {
         const string Usage = @"SELRABEX COMMAND ARGS
-Commands:";
+Commands:
+  rnsend FROM TO    send the planned RN visits dated FROM to TO to the cloud
+  rndownload        take the completed SV forms from the cloud";
 
         /// <summary>
         /// Opens the local database, loads the caches the screens read and runs one command.
@@ -26,6 +28,18 @@ Commands:";
             string command = args.Length > 0 ? args[0] : "";
             switch (command)
             {
+                case "rnsend":
+                    {
+                        Utils.ProgressForm progress = new Utils.ProgressForm();
+                        progress.Show();
+                        RNVisitFacade.SendToCloud(RNVisitFacade.FindPlannedInInterval(DateTime.Parse(args[1]), DateTime.Parse(args[2]), conn), conn,
+                            KDC.Persistence.Facade.Common.CommonUserService.Current.Name, progress);
+                        progress.Close();
+                        return 0;
+                    }
+                case "rndownload":
+                    RNVisitFacade.DownloadCompleted(conn);
+                    return 0;
                 default:
                     Console.WriteLine(Usage);
                     return 0;

@@ -1,4 +1,4 @@
-using CMN.DB;
+using static CMN.DB;
 using KDC.DomainModel;
 using KDC.DomainModel.Cloud.Common;
 using KDC.DomainModel.Cloud.PCS;
@@ -23,7 +23,7 @@ namespace SELRABEX
 		{
 			string cmd = "select * from rn_visits where status = {2} and date between {0} and {1} ";
 
-			cmd = string.Format( cmd, CMN.DB.Format.Value( from ), CMN.DB.Format.Value( to ), (uint)RNVisit.EStatus.gPlanned );
+			cmd = string.Format( cmd, CMN.DB.Format.Value( from ), CMN.DB.Format.Value( to ), (uint)RNVisit.Statuses.Planned );
 
 			List<RNVisit> list = new List<RNVisit>();
 

@@ -19,6 +19,14 @@ namespace KDC.Persistence.Facade.Cloud.Common
             return Rows.Read(conn, "select * from client_icd where client in (" + Rows.IdList(remoteIds) + ")",
                 r => new ClientICD { Id = (int)Rows.Int(r, "id"), ClientId = (int)Rows.Int(r, "client"), StartDate = Convert.ToDateTime(r["startdate"]), ICD = Rows.Str(r, "icd") });
         }
+
+        /// <summary>
+        /// The ICD-10 codes of a diagnosis set; with names, each named (ClientICD10Service.FromString).
+        /// </summary>
+        public static IEnumerable<ClientICD10> Codes10(ClientICD diagnosis, bool withNames)
+        {
+            return KDC.Persistence.Common.ClientICD10Service.FromString(diagnosis.ICD, withNames);
+        }
     }
 
     /// <summary>

@@ -72,6 +72,17 @@ namespace KDC.Persistence.Facade.Common.Services
         }
     }
 
+    public static class AllergyService
+    {
+        /// <summary>
+        /// The client's allergies as entered; "" for none.
+        /// </summary>
+        public static string Get(global::Client client)
+        {
+            return client.getString("allergies");
+        }
+    }
+
     public static class ClientTBTestService
     {
         public static string GetLastInfo(global::Client client)

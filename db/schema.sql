@@ -129,3 +129,9 @@ CREATE TABLE IF NOT EXISTS client_medication_lines (
   medication INT UNSIGNED NOT NULL, name VARCHAR(200) NULL, dose VARCHAR(100) NULL,
   route VARCHAR(100) NULL, comment VARCHAR(500) NULL, KEY (medication)
 );
+
+-- The comments dictionary; type: 1 PCS visit, 2 RN visit, 3 Report (DataModel.Comment.Type).
+CREATE TABLE IF NOT EXISTS comments (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  type INT NOT NULL, text VARCHAR(1000) NULL, KEY (type)
+);

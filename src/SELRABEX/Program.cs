@@ -1,12 +1,14 @@
 using System;
 using System.Data;
+using System.Windows.Forms;
 
 namespace SELRABEX
 {
     static class Program
     {
         const string Usage = @"SELRABEX COMMAND ARGS
-Commands:";
+Commands:
+  comments                the comments dictionary";
 
         /// <summary>
         /// Opens the local database, loads the caches the screens read and runs one command.
@@ -24,6 +26,9 @@ Commands:";
             string command = args.Length > 0 ? args[0] : "";
             switch (command)
             {
+                case "comments":
+                    Application.Run(new UI.CommentsForm(DataModel.Comment.Format));
+                    return 0;
                 default:
                     Console.WriteLine(Usage);
                     return 0;

@@ -14,7 +14,10 @@ namespace SELRABEX.UI
 
         public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
         {
-            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+            // Mono's text box cell puts its own text box in place of the EditType control; its
+            // base only checks the grid, so under Mono the call is left out.
+            if (Type.GetType("Mono.Runtime") == null)
+                base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
 
             // The editing control may be of another type when the grid reuses one; only a masked
             // control gets its text set here.

@@ -198,3 +198,9 @@ CREATE TABLE IF NOT EXISTS sv_visits_s (
   id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
   visit INT UNSIGNED NOT NULL, name VARCHAR(100) NOT NULL, value TEXT NULL, KEY (visit)
 );
+
+-- The comments dictionary; type: 1 PCS visit, 2 RN visit, 3 Report (DataModel.Comment.Type).
+CREATE TABLE IF NOT EXISTS comments (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  type INT NOT NULL, text VARCHAR(1000) NULL, KEY (type)
+);

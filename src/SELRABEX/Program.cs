@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Windows.Forms;
 
 namespace SELRABEX
 {
@@ -7,6 +8,7 @@ namespace SELRABEX
     {
         const string Usage = @"SELRABEX COMMAND ARGS
 Commands:
+  comments          the comments dictionary
   rnsend FROM TO    send the planned RN visits dated FROM to TO to the cloud
   rndownload        take the completed SV forms from the cloud";
 
@@ -39,6 +41,9 @@ Commands:
                     }
                 case "rndownload":
                     RNVisitFacade.DownloadCompleted(conn);
+                    return 0;
+                case "comments":
+                    Application.Run(new UI.CommentsForm(DataModel.Comment.Format));
                     return 0;
                 default:
                     Console.WriteLine(Usage);

@@ -168,7 +168,10 @@ CREATE TABLE IF NOT EXISTS personal.employees (
   id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
   firstname VARCHAR(100) NULL, lastname VARCHAR(100) NULL, midname VARCHAR(100) NULL,
   email VARCHAR(200) NULL, phone1 VARCHAR(50) NULL, phone2 VARCHAR(50) NULL,
-  selrabex_visit INT NOT NULL DEFAULT 0, app_changed DATETIME NULL
+  selrabex_visit INT NOT NULL DEFAULT 0, app_changed DATETIME NULL,
+  address VARCHAR(200) NULL, city VARCHAR(100) NULL, state VARCHAR(20) NULL, zip VARCHAR(20) NULL,
+  county INT NULL, sex INT NULL, d_birth DATE NULL, ssn VARCHAR(20) NULL,
+  supervisory_visit INT NOT NULL DEFAULT 0, admin_visit INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS personal.dep_application (
@@ -203,4 +206,20 @@ CREATE TABLE IF NOT EXISTS sv_visits_s (
 CREATE TABLE IF NOT EXISTS comments (
   id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
   type INT NOT NULL, text VARCHAR(1000) NULL, KEY (type)
+);
+
+-- The kinds of employees' documents that expire, and each employee's one of a kind: its expiry
+-- date and whether a copy is on file; the employees' photos.
+CREATE TABLE IF NOT EXISTS personal.expired_kinds (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY, name VARCHAR(100) NOT NULL, sort INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS personal.expired_values (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  employee INT UNSIGNED NOT NULL, kind INT UNSIGNED NOT NULL, date DATE NULL, onfile INT NOT NULL DEFAULT 0,
+  UNIQUE KEY (employee, kind)
+);
+
+CREATE TABLE IF NOT EXISTS personal.emp_pictures (
+  employee INT UNSIGNED PRIMARY KEY, picture MEDIUMBLOB NOT NULL
 );

@@ -168,3 +168,8 @@ namespace KDC.DomainModel.Cloud.PCS
     {
     }
 }
+
+// EmployeeForm imports it; nothing of it is used.
+namespace KDC.DomainModel.Technical
+{
+}

@@ -10,7 +10,8 @@ namespace SELRABEX
 Commands:
   comments          the comments dictionary
   rnsend FROM TO    send the planned RN visits dated FROM to TO to the cloud
-  rndownload        take the completed SV forms from the cloud";
+  rndownload        take the completed SV forms from the cloud
+  employee ID...    the employee form on the first id, the ids as its prior/next list";
 
         /// <summary>
         /// Opens the local database, loads the caches the screens read and runs one command.
@@ -45,6 +46,16 @@ Commands:
                 case "comments":
                     Application.Run(new UI.CommentsForm(DataModel.Comment.Format));
                     return 0;
+                case "employee":
+                    {
+                        UI.EmployeeForm form = new UI.EmployeeForm();
+                        for (int i = 1; i < args.Length; i++)
+                            form.AddEmployee(uint.Parse(args[i]));
+                        // The form builds its fields as it loads, so the employee is loaded then.
+                        form.Load += (s, e) => form.LoadEmployee(uint.Parse(args[1]));
+                        Application.Run(form);
+                        return 0;
+                    }
                 default:
                     Console.WriteLine(Usage);
                     return 0;

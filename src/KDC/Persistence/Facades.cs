@@ -139,3 +139,8 @@ namespace KDC.Persistence.Facade.LocalCloud
         public const string SelectClientsQuery = "select * from clients";
     }
 }
+
+// EmployeeForm imports it; nothing of it is used.
+namespace KDC.Persistence.Facade.Technical
+{
+}

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Xml;
 using Utils;
-using CMN = Utils.DBUtils;
+using CMN;
 using DataModel;
 using SELRABEX;
 using KDC.DomainModel.Cloud.Common;

@@ -93,8 +93,8 @@ public class Employee : Sql.IdObject<Employee>
     public DTime ApplicationDate { get { return getDate("application"); } }
 
     /// <summary>
-    /// The date of the enrollment in force on date (with extended, else the next one); null
-    /// when there is none.
+    /// The date of the latest enrollment by date (with extended and none by then, the first
+    /// later one); null when there is none.
     /// </summary>
     public DTime EnrollDate(DateTime date, bool extended)
     {

@@ -406,7 +406,7 @@ namespace SELRABEX.UI
         /// <summary>
         /// A value as a field shows it: dates as MM/dd/yyyy, a list of texts one a line.
         /// </summary>
-        public static string Format(object value)
+        private static string Format(object value)
         {
             if (value == null || value is DBNull) return "";
             if (value is DTime) return DTime.ToMMddyyyy((DTime)value, "/");

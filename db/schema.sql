@@ -180,3 +180,30 @@ CREATE TABLE IF NOT EXISTS personal.dep_enroll (
   id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
   date DATE NOT NULL, employee INT UNSIGNED NOT NULL, department INT NOT NULL, value INT UNSIGNED NOT NULL DEFAULT 1
 );
+
+-- The agency itself, one row: the name and address its reports print.
+CREATE TABLE IF NOT EXISTS company (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  name VARCHAR(200) NOT NULL, address VARCHAR(200) NULL, city VARCHAR(100) NULL, state VARCHAR(20) NULL,
+  zip VARCHAR(20) NULL, phone VARCHAR(50) NULL, fax VARCHAR(50) NULL
+);
+
+-- A note on a client's visits from date to dateto, printed in the monthly attendance.
+CREATE TABLE IF NOT EXISTS report_notes (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL, date DATE NOT NULL, dateto DATE NOT NULL, text TEXT NULL, KEY (client), KEY (date)
+);
+
+-- An employee's time in the office; a shift as in selrabex_visits.
+CREATE TABLE IF NOT EXISTS emp_visits (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  employee INT UNSIGNED NOT NULL, date DATE NOT NULL, step INT UNSIGNED NULL, start TIME NULL,
+  len INT UNSIGNED NOT NULL DEFAULT 0, KEY (date)
+);
+
+-- An employee's notes for the week beginning on date (a Sunday).
+CREATE TABLE IF NOT EXISTS week_notes (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  employee INT UNSIGNED NOT NULL, date DATE NOT NULL, note TEXT NULL, personalnote TEXT NULL,
+  UNIQUE KEY (employee, date)
+);

@@ -141,10 +141,104 @@ namespace KDC.DomainModel.Cloud.Common
         int? MaritalId { get; }
         int? HospitalId1 { get; }
         int? HospitalId2 { get; }
+        int? DoctorId { get; }
+        int? PharmacyId { get; }
     }
 
     public interface ILocalClientWithAddress : ILocalClient
     {
+        string RealAddress { get; }
+        string RealRoom { get; }
+        string RealCity { get; }
+        string RealState { get; }
+        string RealZip { get; }
+        int? RealCountyId { get; }
+        string MapAddress { get; }
+        string Phone1 { get; }
+        string Phone2 { get; }
+    }
+
+    public enum LookupYesNo
+    {
+        No = 0,
+        Yes = 1,
+    }
+
+    /// <summary>
+    /// A client's address as the services give it; CountyName is the county lookup's value.
+    /// </summary>
+    public class ClientAddress
+    {
+        public string Address { get; set; }
+        public string Room { get; set; }
+        public string City { get; set; }
+        public string State { get; set; }
+        public string Zip { get; set; }
+        public string CountyName { get; set; }
+        public string MapAddress { get; set; }
+    }
+
+    /// <summary>
+    /// A client's Medicare number and answers on advance directives and a living will (null when
+    /// not answered).
+    /// </summary>
+    public class ClientInsurance
+    {
+        public string Medicare { get; set; }
+        public LookupYesNo? AdvanceDirectives { get; set; }
+        public LookupYesNo? LivingWill { get; set; }
+    }
+
+    public class Doctor
+    {
+        public string Name { get; set; }
+        public string Phone { get; set; }
+        public string PhoneExt { get; set; }
+        public string Fax { get; set; }
+        public string FaxExt { get; set; }
+        public string UPIN { get; set; }
+        public string Address { get; set; }
+    }
+
+    public class Pharmacy
+    {
+        public string Name { get; set; }
+        public string Phone { get; set; }
+        public string PhoneExt { get; set; }
+        public string Fax { get; set; }
+        public string FaxExt { get; set; }
+    }
+
+    /// <summary>
+    /// One of a client's emergency contacts; a new one is blank.
+    /// </summary>
+    public class ClientContact
+    {
+        public string Name { get; set; } = "";
+        public string Relation { get; set; } = "";
+        public string HomePhone { get; set; } = "";
+        public string WorkPhone { get; set; } = "";
+        public string Address { get; set; } = "";
+        public string City { get; set; } = "";
+        public string State { get; set; } = "";
+        public string Zip { get; set; } = "";
+
+        public string FullAddress
+        {
+            get { return string.Format("{0}, {1} {2} {3}", Address, City, State, Zip).Trim(' ', ','); }
+        }
+    }
+}
+
+namespace KDC.Admin
+{
+    /// <summary>
+    /// A client's two phone numbers; either may be null.
+    /// </summary>
+    public class ClientPhones
+    {
+        public string Phone1 { get; set; }
+        public string Phone2 { get; set; }
     }
 }
 

@@ -4,7 +4,7 @@ using System.Linq;
 using RepTable;
 using System.Drawing;
 using System.Drawing.Printing;
-using Sql;
+using static Sql;
 using Common;
 using System.Data;
 
@@ -68,8 +68,9 @@ namespace Reports
                     }
                 }
             // clients_ is laid out as a flat sequence per program: a header Client whose Id is
-            // presumably 0, carrying the program name in LastName, then the members, then a null.
-            // PrintPage reads the header to retitle the page and the null as a page break.
+            // presumably 0, carrying the program name in LastName, then the members, then a null
+            // before the next program. PrintPage reads the header to retitle the page and the null
+            // as a page break.
             foreach (uint u in cl.Keys)
             {
                 Client cx = new Client(ProgramManager.ProgramFullName(u), "", "");
@@ -77,6 +78,7 @@ namespace Reports
                 clients_.AddRange(cl[u]);
                 clients_.Add(null);
             }
+            if (clients_.Count > 0) clients_.RemoveAt(clients_.Count - 1);
             SELRABEXVisit.List_t pv = new SELRABEXVisit.List_t();
             RNVisit.List_t rv = new RNVisit.List_t();
             bool res = SELRABEXVisit.LoadList(DBUtils.OpenConnection, new DTime(dt), new DTime(dt.AddMonths(1).AddDays(-1)), pv);

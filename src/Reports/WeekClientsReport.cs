@@ -4,7 +4,7 @@ using KDC.DomainModel.Billing;
 using KDC.DomainModel.Cloud.Common;
 using KDC.Persistence.Facade.Common.Services;
 using RepTable;
-using Sql;
+using static Sql;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -101,8 +101,8 @@ namespace Reports
 
             // SELRABEX Providers first
             clients_.AddRange(rn_clients);
-            // separator
-            clients_.Add(null);
+            // separator, when both groups have clients
+            if (rn_clients.Count > 0 && selrabex_clients.Count > 0) clients_.Add(null);
             // RN Providers last 
             clients_.AddRange(selrabex_clients);
 
@@ -263,15 +263,9 @@ namespace Reports
                     int weekDayIndex = (int)dt.DayOfWeek;
                     // Add schedule
                     Client.Schedule visitOnDate = c.Active(dt) ? Client.Schedule.ItemOnDate(dt, c.Profile) : null;
-                    // The first date with no schedule, or when the client is inactive, stops the
-                    // whole loop. Later days in the week then get neither scheduled units nor
-                    // actual visits.
-                    if (visitOnDate == null)
-                    {
-                        // Client has no schedule for this date
-                        break;
-                    }
-
+                    // A date with no schedule, or when the client is inactive, gets no scheduled
+                    // units; its actual visits are still shown.
+                    if (visitOnDate != null)
                     foreach (Client.Schedule.Line line in visitOnDate.Lines)
                     {
                         // Only lines that have length and carry 'H' in the plan for this weekday
@@ -367,6 +361,8 @@ namespace Reports
                     if (rows < dictSELRABEXVisits[key].Count + dictStaff[key].Count) rows = dictSELRABEXVisits[key].Count + dictStaff[key].Count;
                 }
 
+                // The rows no day list filled are added, so the name and phone lines have theirs.
+                while (table.Rows.Count < beginRow + rows) table.AddRowSpace(rowHeight);
                 table.GetCell(0, beginRow).RowSpan = rows;
 
                 for (DateTime dt = from_; dt <= to_; dt = dt.AddDays(1))

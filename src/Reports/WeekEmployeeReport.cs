@@ -4,7 +4,7 @@ using System.Linq;
 using RepTable;
 using System.Drawing;
 using System.Drawing.Printing;
-using Sql;
+using static Sql;
 using Common;
 
 namespace Reports
@@ -51,7 +51,7 @@ namespace Reports
                     " ", "-", "Personal Support Services", "fontFamily:Arial;fontSize:14;fontStyle:bold"
                 }, e.Graphics, true
             );
-            t.Add(0, t.Rows.Count, "Schedule on period "+DTime.ToMMddyyyy(week_.DateFrom, "/")+" - "+DTime.ToMMddyyyy(week_.DateTo, "/")+"  for "+Common.Employee.Get(week_.EmployeeId).FullName, "fontFamily:Arial;fontSize:14;fontStyle:bold;align:center");
+            t.Add(0, t.Rows.Count, "Schedule on period "+DTime.ToMMddyyyy(week_.DateFrom, "/")+" - "+DTime.ToMMddyyyy(week_.DateTo, "/")+"  for "+Employee.Get(week_.EmployeeId).FullName, "fontFamily:Arial;fontSize:14;fontStyle:bold;align:center");
 
             Table n = t.AddTable(0, t.Rows.Count, 8, 1);
             n.Width = t.Width;
@@ -135,8 +135,8 @@ namespace Reports
 
                     object shift = row_h[keys[i]];
                     string t_start_end = "";
-                    if (shift is SELRABEXVisit) t_start_end = Common.Client.Get((shift as SELRABEXVisit).ClientId).FullName + "\n" + (shift as SELRABEXVisit).Shift.IntervalInfo;
-                    if (shift is RNVisit) t_start_end = Common.Client.Get((shift as RNVisit).ClientId).FullName + "\n" + (shift as RNVisit).Shift.IntervalInfo;
+                    if (shift is SELRABEXVisit) t_start_end = Client.Get((shift as SELRABEXVisit).ClientId).FullName + "\n" + (shift as SELRABEXVisit).Shift.IntervalInfo;
+                    if (shift is RNVisit) t_start_end = Client.Get((shift as RNVisit).ClientId).FullName + "\n" + (shift as RNVisit).Shift.IntervalInfo;
                     if (shift is EmpVisit) t_start_end = "Office" + "\n" + (shift as EmpVisit).Shift.IntervalInfo;
 
                     h.Add(0, hRow, t_start_end, styleSmall + ";align:center");

@@ -2,7 +2,7 @@ using KDC.Admin;
 using KDC.DomainModel.Cloud.Common;
 using KDC.Persistence.Facade.Common.Services;
 using RepTable;
-using Sql;
+using static Sql;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -307,6 +307,8 @@ namespace Reports
                 }
 
 
+                // The rows no day list filled are added, so the name and phone lines have theirs.
+                while (table.Rows.Count < beginRow + rows) table.AddRowSpace(rowHeight);
                 table.GetCell(0, beginRow).RowSpan = rows;
 
                 for (DateTime dt = from_; dt <= to_; dt = dt.AddDays(1))
@@ -334,8 +336,9 @@ namespace Reports
                     employeeBlockHeight += table.Rows[i].Height;
                 }
 
-                // Only print employee's record if there is enough space rest on the page
-                if (y - employeeBlockHeight <= 0.2f)
+                // Only print employee's record if there is enough space rest on the page; a record
+                // taller than a whole page prints alone, cut off at the bottom, so printing ends
+                if (y - employeeBlockHeight <= 0.2f && beginRow > 1)
                 {
                     while (table.Rows.Count > beginRow) table.RemoveRow(table.Rows.Count - 1);
                     e.HasMorePages = true;

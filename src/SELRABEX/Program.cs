@@ -1,12 +1,20 @@
 using System;
 using System.Data;
+using System.Globalization;
+using System.Windows.Forms;
 
 namespace SELRABEX
 {
     static class Program
     {
         const string Usage = @"SELRABEX COMMAND ARGS
-Commands:";
+Commands:
+  report attendance YYYY-MM          preview of the month's attendance of every program
+  report weekemployees DATE          preview of the employees' week from DATE (yyyy-MM-dd)
+  report weekclients DATE            preview of the clients' week from DATE
+  report weekemployee EMPLOYEE DATE  preview of the employee's week (Sunday to Saturday) of DATE
+  report emergency CLIENT            preview of the client's emergency information
+  report clientinfo CLIENT           preview of the client's information";
 
         /// <summary>
         /// Opens the local database, loads the caches the screens read and runs one command.
@@ -22,10 +30,51 @@ Commands:";
             Client.LoadAll();
             Employee.LoadAll(conn);
             CancelReason.Load(conn);
+            Company.Load(conn);
 
             string command = args.Length > 0 ? args[0] : "";
             switch (command)
             {
+                case "report":
+                    Reports.PrintReport report = null;
+                    ReportFilter filter = new ReportFilter();
+                    switch (args.Length > 1 ? args[1] : "")
+                    {
+                        case "attendance":
+                            report = new Reports.AttendanceReport(null);
+                            filter.SetTimeDepend(ReportFilter.TimeDepend.Month, new DateTimePicker { Value = DateTime.ParseExact(args[2], "yyyy-MM", CultureInfo.InvariantCulture) });
+                            CheckedListBox programs = new CheckedListBox();
+                            foreach (Billing.MedicaidProvider p in Billing.MedicaidProvider.All)
+                                programs.Items.Add(p, true);
+                            filter.SetProgramsDepend(programs);
+                            break;
+                        case "weekemployees":
+                            report = new Reports.WeekEmployeesReport();
+                            filter.SetTimeDepend(ReportFilter.TimeDepend.Day, new DateTimePicker { Value = DateTime.Parse(args[2], CultureInfo.InvariantCulture) });
+                            break;
+                        case "weekclients":
+                            report = new Reports.WeekClientsReport();
+                            filter.SetTimeDepend(ReportFilter.TimeDepend.Day, new DateTimePicker { Value = DateTime.Parse(args[2], CultureInfo.InvariantCulture) });
+                            break;
+                        case "weekemployee":
+                            WeekAttendance week = new WeekAttendance(uint.Parse(args[2]), DateTime.Parse(args[3], CultureInfo.InvariantCulture));
+                            if (!week.Load(conn)) return 1;
+                            report = new Reports.WeekEmployeeReport(week);
+                            break;
+                        case "emergency":
+                            report = new Reports.ClientEmergencyInformation(Client.Get(uint.Parse(args[2])), DateTime.Now.Date);
+                            break;
+                        case "clientinfo":
+                            report = new Reports.ClientInformation(Client.Get(uint.Parse(args[2])), DateTime.Now.Date);
+                            break;
+                        default:
+                            Console.WriteLine(Usage);
+                            return 1;
+                    }
+                    report.Filter = filter;
+                    if (!report.PreloadData(conn)) return 1;
+                    report.Preview();
+                    return 0;
                 default:
                     Console.WriteLine(Usage);
                     return 0;

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using KDC.Admin;
 using KDC.DomainModel.Cloud.Common;
 using KDC.Persistence.Facade.Cloud.Common;
 
@@ -77,6 +78,111 @@ namespace KDC.Persistence.Facade.Common.Services
         public static string GetLastInfo(global::Client client)
         {
             return global::Client.TBTest.LastInfo(client.Storage);
+        }
+    }
+
+    /// <summary>
+    /// The client's residence address and phones, from the client's own record.
+    /// </summary>
+    public static class ClientAddressService
+    {
+        public static ClientAddress GetReal(ILocalClientWithAddress client)
+        {
+            return new ClientAddress
+            {
+                Address = client.RealAddress, Room = client.RealRoom, City = client.RealCity, State = client.RealState, Zip = client.RealZip,
+                CountyName = Lookup.Name(LookupHeaderEnum.Counties, client.RealCountyId), MapAddress = client.MapAddress
+            };
+        }
+
+        public static ClientPhones GetPhones(ILocalClientWithAddress client)
+        {
+            return new ClientPhones { Phone1 = client.Phone1, Phone2 = client.Phone2 };
+        }
+    }
+
+    /// <summary>
+    /// The client's Medicare number and answers on advance directives and a living will, from the
+    /// client's own record.
+    /// </summary>
+    public static class ClientInsuranceService
+    {
+        public static ClientInsurance Get(global::Client client)
+        {
+            return new ClientInsurance
+            {
+                Medicare = client.getString("Medicare"),
+                AdvanceDirectives = (LookupYesNo?)client.getNullInt("AdvanceDirectives"),
+                LivingWill = (LookupYesNo?)client.getNullInt("LivingWill")
+            };
+        }
+    }
+
+    public static class DoctorService
+    {
+        /// <summary>
+        /// The client's physician from the cloud's doctors; null for none.
+        /// </summary>
+        public static Doctor Get(ILocalClient client)
+        {
+            if (client.DoctorId == null) return null;
+            return Rows.Read(ApplicationService.Current.CloudConnection, "select * from doctors where id = @p0", r => new Doctor
+            {
+                Name = Rows.Str(r, "name"), Phone = Rows.Str(r, "phone"), PhoneExt = Rows.Str(r, "phoneext"), Fax = Rows.Str(r, "fax"),
+                FaxExt = Rows.Str(r, "faxext"), UPIN = Rows.Str(r, "upin"), Address = Rows.Str(r, "address")
+            }, client.DoctorId.Value).FirstOrDefault();
+        }
+    }
+
+    public static class PharmacyService
+    {
+        /// <summary>
+        /// The client's pharmacy from the cloud's pharmacies; null for none.
+        /// </summary>
+        public static Pharmacy Get(ILocalClient client)
+        {
+            if (client.PharmacyId == null) return null;
+            return Rows.Read(ApplicationService.Current.CloudConnection, "select * from pharmacies where id = @p0", r => new Pharmacy
+            {
+                Name = Rows.Str(r, "name"), Phone = Rows.Str(r, "phone"), PhoneExt = Rows.Str(r, "phoneext"), Fax = Rows.Str(r, "fax"),
+                FaxExt = Rows.Str(r, "faxext")
+            }, client.PharmacyId.Value).FirstOrDefault();
+        }
+    }
+
+    public static class NurseService
+    {
+        /// <summary>
+        /// The name of the client's first or second supervising nurse, an employee; "" for none.
+        /// </summary>
+        public static string GetName(global::Client client, int slot)
+        {
+            global::Employee e = global::Employee.Get(client.getUInt(slot == 1 ? "Nurse" : "Nurse1"));
+            return e == null ? "" : e.FullName;
+        }
+    }
+
+    public static class AllergyService
+    {
+        public static string Get(global::Client client)
+        {
+            return client.getString("allergies");
+        }
+    }
+
+    public static class ClientContactService
+    {
+        /// <summary>
+        /// The client's first or second emergency contact from the cloud; null for none.
+        /// </summary>
+        public static ClientContact Get(ILocalClient client, int slot)
+        {
+            if (client.RemoteId == null) return null;
+            return Rows.Read(ApplicationService.Current.CloudConnection, "select * from client_contacts where client = @p0 and slot = @p1", r => new ClientContact
+            {
+                Name = Rows.Str(r, "name"), Relation = Rows.Str(r, "relation"), HomePhone = Rows.Str(r, "homephone"), WorkPhone = Rows.Str(r, "workphone"),
+                Address = Rows.Str(r, "address"), City = Rows.Str(r, "city"), State = Rows.Str(r, "state"), Zip = Rows.Str(r, "zip")
+            }, client.RemoteId.Value, slot).FirstOrDefault();
         }
     }
 }

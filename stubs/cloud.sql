@@ -45,3 +45,20 @@ CREATE TABLE IF NOT EXISTS nurse_visits (
   context LONGTEXT NULL, svform LONGTEXT NULL, username VARCHAR(100) NULL, sent DATETIME NULL,
   KEY (visitid), KEY (status)
 );
+
+CREATE TABLE IF NOT EXISTS doctors (
+  id INT AUTO_INCREMENT PRIMARY KEY, name VARCHAR(200) NOT NULL, phone VARCHAR(50) NULL, phoneext VARCHAR(20) NULL,
+  fax VARCHAR(50) NULL, faxext VARCHAR(20) NULL, upin VARCHAR(20) NULL, address VARCHAR(300) NULL
+);
+
+CREATE TABLE IF NOT EXISTS pharmacies (
+  id INT AUTO_INCREMENT PRIMARY KEY, name VARCHAR(200) NOT NULL, phone VARCHAR(50) NULL, phoneext VARCHAR(20) NULL,
+  fax VARCHAR(50) NULL, faxext VARCHAR(20) NULL
+);
+
+-- A cloud client's emergency contacts; slot 1 or 2.
+CREATE TABLE IF NOT EXISTS client_contacts (
+  id INT AUTO_INCREMENT PRIMARY KEY, client INT NOT NULL, slot INT NOT NULL, name VARCHAR(200) NULL,
+  relation VARCHAR(100) NULL, homephone VARCHAR(50) NULL, workphone VARCHAR(50) NULL, address VARCHAR(200) NULL,
+  city VARCHAR(100) NULL, state VARCHAR(20) NULL, zip VARCHAR(20) NULL, KEY (client)
+);

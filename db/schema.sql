@@ -67,7 +67,7 @@ CREATE TABLE IF NOT EXISTS client_enroll (
 CREATE TABLE IF NOT EXISTS client_hold (
   id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
   client INT UNSIGNED NOT NULL, date DATE NOT NULL, value INT UNSIGNED NOT NULL,
-  userupdate VARCHAR(100) NULL, KEY (client)
+  userupdate VARCHAR(100) NULL, comment VARCHAR(500) NULL, KEY (client)
 );
 
 CREATE TABLE IF NOT EXISTS client_ccp (
@@ -249,4 +249,25 @@ CREATE TABLE IF NOT EXISTS week_notes (
   id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
   employee INT UNSIGNED NOT NULL, date DATE NOT NULL, note TEXT NULL, personalnote TEXT NULL,
   UNIQUE KEY (employee, date)
+);
+
+-- The client form: the languages (a client's are a comma-separated list of ids in
+-- clients.language), the referral sources and each screened person's one (by SSN), and the
+-- clients' progress notes.
+CREATE TABLE IF NOT EXISTS languages (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY, name VARCHAR(100) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS refferals (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY, name VARCHAR(200) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS screenings (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY, ssn VARCHAR(20) NOT NULL, firstname VARCHAR(100) NULL,
+  lastname VARCHAR(100) NULL, refferal INT UNSIGNED NOT NULL, date DATE NULL, UNIQUE KEY (ssn)
+);
+
+CREATE TABLE IF NOT EXISTS progress_notes (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY, client INT UNSIGNED NOT NULL, date DATE NOT NULL,
+  text TEXT NULL, user VARCHAR(100) NULL, KEY (client)
 );

@@ -34,7 +34,7 @@ public class DataRecord
 }
 
 /// <summary>
-/// Reads the records of care plans (table client_ccp_records).
+/// Reads and writes the records of care plans (table client_ccp_records).
 /// </summary>
 public class CCPRecordManager
 {
@@ -58,6 +58,31 @@ public class CCPRecordManager
         catch (System.Exception e)
         {
             System.Console.Error.WriteLine(e.Message);
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Replaces the care plan's records with these, each given its new id; false with the
+    /// message on an error.
+    /// </summary>
+    public bool Save(uint ccpId, IDbConnection conn, IDbTransaction tran, IEnumerable<DataRecord> records, ref string err)
+    {
+        try
+        {
+            CMN.DB.AddParam(SqlMacros.QueryCommand("delete from client_ccp_records where owner = @owner", conn, tran), "owner", ccpId).ExecuteNonQuery();
+            foreach (DataRecord rec in records)
+            {
+                IDbCommand cmd = SqlMacros.QueryCommand("insert into client_ccp_records (owner, code, value) values (@owner, @code, @value); select last_insert_id()", conn, tran);
+                CMN.DB.AddParam(CMN.DB.AddParam(CMN.DB.AddParam(cmd, "owner", ccpId), "code", rec.Code), "value", rec.Value);
+                rec.Id = System.Convert.ToUInt32(cmd.ExecuteScalar());
+                rec.Owner = ccpId;
+            }
+            return true;
+        }
+        catch (System.Exception e)
+        {
+            err = e.Message;
             return false;
         }
     }

@@ -31,7 +31,7 @@ public class Employee : Sql.IdObject<Employee>
         if (ok)
         {
             employees_ = ls.ToDictionary(x => x.Id);
-            ok = EnrollItem.Load(conn, null) && LoadApplications(conn) && ExpiredInfo.Load(conn) && ExpiredValue.Load(conn);
+            ok = EnrollItem.Load(conn, null) && LoadApplications(conn) && ExpiredInfo.Load(conn) && ExpiredValue.Load(conn) && Language.Load(conn);
         }
         return ok;
     }
@@ -341,6 +341,46 @@ public class Employee : Sql.IdObject<Employee>
             uint id;
             ExpiredValue v = parts.Length == 3 && uint.TryParse(parts[1], out id) ? getItem(id) as ExpiredValue : null;
             return v == null ? null : v.get(parts[2]);
+        }
+    }
+
+    /// <summary>
+    /// A language spoken (table languages); an employee's or a client's languages are kept as
+    /// a comma-separated list of ids.
+    /// </summary>
+    public class Language
+    {
+        /// <summary>
+        /// The languages by id, in name order.
+        /// </summary>
+        public static Dictionary<uint, Language> Items = new Dictionary<uint, Language>();
+
+        public uint Id { get; set; }
+        public string Name { get; set; }
+
+        public static bool Load(IDbConnection conn)
+        {
+            Items = KDC.Persistence.Rows.Read(conn, "select id, name from languages order by name", r => new Language { Id = Convert.ToUInt32(r["id"]), Name = r["name"].ToString() })
+                .ToDictionary(x => x.Id);
+            return true;
+        }
+
+        /// <summary>
+        /// The known languages of a list like "3,7", in its order.
+        /// </summary>
+        public static IEnumerable<Language> FromIdListItems(string ids)
+        {
+            foreach (string id in (ids ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                uint n;
+                if (uint.TryParse(id.Trim(), out n) && Items.ContainsKey(n))
+                    yield return Items[n];
+            }
+        }
+
+        public static IEnumerable<string> FromIdListNames(string ids)
+        {
+            return FromIdListItems(ids).Select(x => x.Name);
         }
     }
 }

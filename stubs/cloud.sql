@@ -62,3 +62,15 @@ CREATE TABLE IF NOT EXISTS client_contacts (
   relation VARCHAR(100) NULL, homephone VARCHAR(50) NULL, workphone VARCHAR(50) NULL, address VARCHAR(200) NULL,
   city VARCHAR(100) NULL, state VARCHAR(20) NULL, zip VARCHAR(20) NULL, KEY (client)
 );
+
+-- The cloud's clients, which the program's clients are linked to by remoteId, and their
+-- registration packages (completed 0 while some of it is missing).
+CREATE TABLE IF NOT EXISTS clients (
+  id INT AUTO_INCREMENT PRIMARY KEY, medicaid VARCHAR(30) NOT NULL, lastname VARCHAR(100) NULL,
+  firstname VARCHAR(100) NULL, dob DATE NULL, KEY (medicaid)
+);
+
+CREATE TABLE IF NOT EXISTS reg_packages (
+  id INT AUTO_INCREMENT PRIMARY KEY, client INT NOT NULL, date DATE NOT NULL,
+  completed INT NOT NULL DEFAULT 0, KEY (client)
+);

@@ -22,6 +22,44 @@ namespace Common
             ClientSchedule = 7,
             ClientScheduleLine = 8,
             ClientCCP = 9,
+            Program = 10,
+            MedProfile = 11,
+            MIF = 12,
+            CCNF = 13,
+            Letter = 14,
+            Diagnosis = 15,
+            DiagnosisRecord = 16,
+            EMPVisit = 17,
+        }
+
+        public uint Record;
+        public uint Type;
+        public string Text = "";
+        public int RefValue;
+        public int? User;
+        public DateTime Date;
+
+        /// <summary>
+        /// Which rows a history window lists under its title, newest first.
+        /// </summary>
+        public abstract class Decoder
+        {
+            public string Title = "";
+
+            public abstract List<HistoryRecord> Load(IDbConnection conn);
+
+            /// <summary>
+            /// The row's changes as the window shows them.
+            /// </summary>
+            public virtual string Describe(HistoryRecord rec)
+            {
+                return rec.Text;
+            }
+
+            public override string ToString()
+            {
+                return Title;
+            }
         }
 
         public static bool UpdateItem(IDbConnection conn, IDbTransaction tran, ref string err, uint recordId, uint historyType, string text, int refValue)

@@ -145,8 +145,17 @@ namespace KDC.DomainModel.Cloud.Common
         int? PharmacyId { get; }
     }
 
+    /// <summary>
+    /// A client with its legal address, the real one where it lives, and its phones.
+    /// </summary>
     public interface ILocalClientWithAddress : ILocalClient
     {
+        string LegalAddress { get; }
+        string LegalRoom { get; }
+        string LegalCity { get; }
+        string LegalState { get; }
+        string LegalZip { get; }
+        int? LegalCountyId { get; }
         string RealAddress { get; }
         string RealRoom { get; }
         string RealCity { get; }
@@ -174,8 +183,27 @@ namespace KDC.DomainModel.Cloud.Common
         public string City { get; set; }
         public string State { get; set; }
         public string Zip { get; set; }
+        public int? CountyId { get; set; }
         public string CountyName { get; set; }
         public string MapAddress { get; set; }
+    }
+
+    public class Hospital
+    {
+        public int HospitalId { get; set; }
+        public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// A client of the cloud service, which a local client is linked to by its remote id.
+    /// </summary>
+    public class RemoteClient
+    {
+        public int ClientId { get; set; }
+        public string Medicaid { get; set; }
+        public string LastName { get; set; }
+        public string FirstName { get; set; }
+        public DateTime? DOB { get; set; }
     }
 
     /// <summary>
@@ -265,5 +293,15 @@ namespace KDC.DomainModel.Cloud.PCS
 
 // EmployeeForm imports it; nothing of it is used.
 namespace KDC.DomainModel.Technical
+{
+}
+
+// ClientForm imports it; nothing of it is used.
+namespace KDC.Map
+{
+}
+
+// ClientForm imports it; nothing of it is used.
+namespace Transportation.Form
 {
 }

@@ -18,7 +18,8 @@ Commands:
   report weekclients DATE            preview of the clients' week from DATE
   report weekemployee EMPLOYEE DATE  preview of the employee's week (Sunday to Saturday) of DATE
   report emergency CLIENT            preview of the client's emergency information
-  report clientinfo CLIENT           preview of the client's information";
+  report clientinfo CLIENT           preview of the client's information
+  client ID...      the client form on the first id, the ids as its prior/next list";
 
         /// <summary>
         /// Opens the local database, loads the caches the screens read and runs one command.
@@ -104,6 +105,15 @@ Commands:
                     if (!report.PreloadData(conn)) return 1;
                     report.Preview();
                     return 0;
+                case "client":
+                    {
+                        UI.ClientForm form = new UI.ClientForm();
+                        for (int i = 1; i < args.Length; i++)
+                            form.AddClient(uint.Parse(args[i]));
+                        form.LoadClient(uint.Parse(args[1]));
+                        Application.Run(form);
+                        return 0;
+                    }
                 default:
                     Console.WriteLine(Usage);
                     return 0;

@@ -21,6 +21,22 @@ namespace KDC.Persistence.Facade.Cloud.Common
         }
 
         /// <summary>
+        /// Inserts the diagnosis set (its Id then set) or updates it.
+        /// </summary>
+        public static void Save(IDbConnection conn, ClientICD icd)
+        {
+            if (icd.Id == 0)
+                icd.Id = Convert.ToInt32(Rows.Exec(conn, "insert into client_icd (client, startdate, icd) values (@p0, @p1, @p2); select last_insert_id()", icd.ClientId, icd.StartDate.Date, icd.ICD));
+            else
+                Rows.Exec(conn, "update client_icd set startdate = @p1, icd = @p2 where id = @p0", icd.Id, icd.StartDate.Date, icd.ICD);
+        }
+
+        public static void Delete(IDbConnection conn, ClientICD icd)
+        {
+            Rows.Exec(conn, "delete from client_icd where id = @p0", icd.Id);
+        }
+
+        /// <summary>
         /// The ICD-10 codes of a diagnosis set; with names, each named (ClientICD10Service.FromString).
         /// </summary>
         public static IEnumerable<ClientICD10> Codes10(ClientICD diagnosis, bool withNames)
@@ -38,6 +54,22 @@ namespace KDC.Persistence.Facade.Cloud.Common
         {
             return Rows.Read(conn, "select * from client_lockin_providers where client in (" + Rows.IdList(remoteIds) + ")",
                 r => new ClientLockInProvider { Id = (int)Rows.Int(r, "id"), ClientId = (int)Rows.Int(r, "client"), Date = Convert.ToDateTime(r["date"]), LockInProviderId = Rows.Int(r, "lockinprovider") });
+        }
+
+        /// <summary>
+        /// Inserts the assignment (its Id then set) or updates it.
+        /// </summary>
+        public static void Save(IDbConnection conn, ClientLockInProvider p)
+        {
+            if (p.Id == 0)
+                p.Id = Convert.ToInt32(Rows.Exec(conn, "insert into client_lockin_providers (client, date, lockinprovider) values (@p0, @p1, @p2); select last_insert_id()", p.ClientId, p.Date.Date, p.LockInProviderId));
+            else
+                Rows.Exec(conn, "update client_lockin_providers set date = @p1, lockinprovider = @p2 where id = @p0", p.Id, p.Date.Date, p.LockInProviderId);
+        }
+
+        public static void Delete(IDbConnection conn, ClientLockInProvider p)
+        {
+            Rows.Exec(conn, "delete from client_lockin_providers where id = @p0", p.Id);
         }
     }
 
@@ -73,6 +105,117 @@ namespace KDC.Persistence.Facade.Cloud.Common
         }
     }
 
+    public static class HospitalFacade
+    {
+        /// <summary>
+        /// Every hospital of the cloud service.
+        /// </summary>
+        public static IEnumerable<Hospital> All
+        {
+            get
+            {
+                return Rows.Read(KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection, "select * from hospitals",
+                    r => new Hospital { HospitalId = (int)Rows.Int(r, "id"), Name = Rows.Str(r, "name") });
+            }
+        }
+    }
+
+    /// <summary>
+    /// The program's side of a link to a cloud client: it stores the remote id on its client.
+    /// </summary>
+    public interface ILocalClientService
+    {
+        bool SetRemoteId(global::Client client, int remoteId, out string error);
+    }
+
+    public static class RemoteClientFacade
+    {
+        /// <summary>
+        /// The cloud client with that id; null for none.
+        /// </summary>
+        public static RemoteClient Get(int? remoteId)
+        {
+            if (remoteId == null) return null;
+            return Rows.Read(KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection, "select * from clients where id = @p0", Make, remoteId.Value).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Links the client to the cloud client of its remote id, else to the one of its Medicaid
+        /// number, else to a new cloud client made from its name, birth date and Medicaid number,
+        /// and has the service store the link. Null with the error when the client has no Medicaid
+        /// number or the link can't be stored.
+        /// </summary>
+        public static RemoteClient AssignRemoteClient(global::Client client, ILocalClientService service, out string error)
+        {
+            error = "";
+            RemoteClient remote = Get(client.RemoteId);
+            if (remote != null) return remote;
+            if (client.Medicaid == "")
+            {
+                error = "The client has no Medicaid number to find it in the cloud by.";
+                return null;
+            }
+            IDbConnection conn = KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection;
+            remote = Rows.Read(conn, "select * from clients where medicaid = @p0 order by id", Make, client.Medicaid).FirstOrDefault();
+            if (remote == null)
+            {
+                remote = new RemoteClient { Medicaid = client.Medicaid, LastName = client.LastName, FirstName = client.FirstName, DOB = client.DOB };
+                remote.ClientId = Convert.ToInt32(Rows.Exec(conn, "insert into clients (medicaid, lastname, firstname, dob) values (@p0, @p1, @p2, @p3); select last_insert_id()",
+                    remote.Medicaid, remote.LastName, remote.FirstName, remote.DOB));
+            }
+            return service.SetRemoteId(client, remote.ClientId, out error) ? remote : null;
+        }
+
+        private static RemoteClient Make(IDataRecord r)
+        {
+            return new RemoteClient { ClientId = (int)Rows.Int(r, "id"), Medicaid = Rows.Str(r, "medicaid"), LastName = Rows.Str(r, "lastname"), FirstName = Rows.Str(r, "firstname"),
+                DOB = r["dob"] is DBNull ? (DateTime?)null : Convert.ToDateTime(r["dob"]) };
+        }
+    }
+
+    /// <summary>
+    /// The cloud's web portal, at App.config's CloudUrl, opened in the browser.
+    /// </summary>
+    public static class RemoteUserFacade
+    {
+        private static string Url(string path)
+        {
+            return System.Configuration.ConfigurationManager.AppSettings["CloudUrl"] + path;
+        }
+
+        /// <summary>
+        /// The packages sent in for the cloud client; all of them without one.
+        /// </summary>
+        public static void OpenIncomingPackages(int? remoteClientId)
+        {
+            System.Diagnostics.Process.Start(Url("packages/incoming" + (remoteClientId == null ? "" : "?client=" + remoteClientId.Value)));
+        }
+
+        /// <summary>
+        /// The registration packages of the cloud client.
+        /// </summary>
+        public static void OpenRegistration(int? remoteClientId)
+        {
+            System.Diagnostics.Process.Start(Url("packages/registration" + (remoteClientId == null ? "" : "?client=" + remoteClientId.Value)));
+        }
+
+        /// <summary>
+        /// The letters (MIFs, CCNFs) of the program's client in the module's list.
+        /// </summary>
+        public static void OpenLetterList(int clientId, string module)
+        {
+            System.Diagnostics.Process.Start(Url("letters?module=" + Uri.EscapeDataString(module) + "&client=" + clientId));
+        }
+
+        /// <summary>
+        /// The address of the client's photo, named by the hash of its Medicaid number.
+        /// </summary>
+        public static string ClientPictureUrl(string medicaidHash)
+        {
+            return Url("pictures/" + medicaidHash + ".jpg");
+        }
+    }
+
     public static class LookupFacade
     {
         /// <summary>
@@ -102,6 +245,18 @@ namespace KDC.Persistence.Billing
             return Rows.Read(conn, "select * from lockin_providers where id = @p0",
                 r => new LockInProvider { LockInProviderId = (int)Rows.Int(r, "id"), ShortName = Rows.Str(r, "shortname"), Name = Rows.Str(r, "name"), DbId = Rows.Int(r, "dbid") },
                 lockInProviderId.Value).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Every cloud program, by short name.
+        /// </summary>
+        public static List<LockInProvider> All
+        {
+            get
+            {
+                return Rows.Read(KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection, "select * from lockin_providers order by shortname",
+                    r => new LockInProvider { LockInProviderId = (int)Rows.Int(r, "id"), ShortName = Rows.Str(r, "shortname"), Name = Rows.Str(r, "name"), DbId = Rows.Int(r, "dbid") });
+            }
         }
     }
 }

@@ -23,6 +23,17 @@ namespace KDC.Persistence
             return res;
         }
 
+        /// <summary>
+        /// Runs a statement with its parameters; the first column of its first row, if any.
+        /// </summary>
+        public static object Exec(IDbConnection conn, string sql, params object[] args)
+        {
+            IDbCommand cmd = SqlMacros.QueryCommand(sql, conn);
+            for (int i = 0; i < args.Length; i++)
+                CMN.DB.AddParam(cmd, "p" + i, args[i]);
+            return cmd.ExecuteScalar();
+        }
+
         public static string Str(IDataRecord r, string column)
         {
             object v = r[column];

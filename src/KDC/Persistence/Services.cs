@@ -102,7 +102,19 @@ namespace KDC.Persistence.Facade.Common.Services
             return new ClientAddress
             {
                 Address = client.RealAddress, Room = client.RealRoom, City = client.RealCity, State = client.RealState, Zip = client.RealZip,
-                CountyName = Lookup.Name(LookupHeaderEnum.Counties, client.RealCountyId), MapAddress = client.MapAddress
+                CountyId = client.RealCountyId, CountyName = Lookup.Name(LookupHeaderEnum.Counties, client.RealCountyId), MapAddress = client.MapAddress
+            };
+        }
+
+        /// <summary>
+        /// The client's legal address.
+        /// </summary>
+        public static ClientAddress GetLegal(ILocalClientWithAddress client)
+        {
+            return new ClientAddress
+            {
+                Address = client.LegalAddress, Room = client.LegalRoom, City = client.LegalCity, State = client.LegalState, Zip = client.LegalZip,
+                CountyId = client.LegalCountyId, CountyName = Lookup.Name(LookupHeaderEnum.Counties, client.LegalCountyId)
             };
         }
 

@@ -8,10 +8,10 @@ using System.Xml;
 using System.IO;
 using System.Data;
 using Common;
-using TELBELIA.Map;
+using KDC.Map;
 using System.Diagnostics;
 using Transportation.Form;
-using Persistence = TELBELIA.Persistence;
+using Persistence = KDC.Persistence;
 
 namespace SELRABEX.UI
 {
@@ -67,7 +67,7 @@ namespace SELRABEX.UI
 
             case "county":
                 items.AddRange(Persistence.Facade.Cloud.Common.LookupFacade
-                    .GetValues((int)TELBELIA.Common.LookupTable.County)
+                    .GetValues((int)KDC.DomainModel.Cloud.Common.LookupHeaderEnum.Counties)
                     .OrderBy(x => x.Sort)
                     .ThenBy(x => x.Value)
                     .Select(x => DataModel.DictItem.Special((uint)x.LookupValueId, x.Value))
@@ -76,7 +76,7 @@ namespace SELRABEX.UI
 
             case "sex":
                 items.AddRange(Persistence.Facade.Cloud.Common.LookupFacade
-                    .GetValues((int)TELBELIA.Common.LookupTable.Sex)
+                    .GetValues((int)KDC.DomainModel.Cloud.Common.LookupHeaderEnum.Genders)
                     .OrderBy(x => x.Sort)
                     .ThenBy(x => x.Value)
                     .Select(x => DataModel.DictItem.Special((uint)x.LookupValueId, x.Value))
@@ -210,6 +210,11 @@ namespace SELRABEX.UI
             if (btn != null)
                 btn.Click += RemoteClient;
 
+            tbl.get("btnHistory").Click += OpenHistory;
+            tbl.get("btnCopyAddress").Click += CopyFromLegalAddress;
+            tbl.get("btnLegalAddress").Click += ShowLegalAddress;
+            tbl.get("btnRealAddress").Click += ShowRealAddress;
+
             blockSignals = false;
         }
 
@@ -248,24 +253,24 @@ namespace SELRABEX.UI
 
         private void OpenHistory(object sender, EventArgs e)
         {
-            History.Types[] coreGroups = new History.Types[] {
-                History.Types.Client, 
-                History.Types.Enroll, 
-                History.Types.Program,
-                History.Types.Schedule, 
-                History.Types.ScheduleLine, 
-                History.Types.MedProfile,
-                History.Types.MIF, 
-                History.Types.CCNF, 
-                History.Types.Letter, 
-                History.Types.Diagnosis, 
-                History.Types.DiagnosisRecord
+            HistoryRecord.HistoryType[] coreGroups = new HistoryRecord.HistoryType[] {
+                HistoryRecord.HistoryType.Client, 
+                HistoryRecord.HistoryType.ClientEnroll, 
+                HistoryRecord.HistoryType.Program,
+                HistoryRecord.HistoryType.ClientSchedule, 
+                HistoryRecord.HistoryType.ClientScheduleLine, 
+                HistoryRecord.HistoryType.MedProfile,
+                HistoryRecord.HistoryType.MIF, 
+                HistoryRecord.HistoryType.CCNF, 
+                HistoryRecord.HistoryType.Letter, 
+                HistoryRecord.HistoryType.Diagnosis, 
+                HistoryRecord.HistoryType.DiagnosisRecord
             };
 
-            History.Types[] visitGroups = new History.Types[]{ 
-                History.Types.SELRABEXVisit, 
-                History.Types.RNVisit, 
-                History.Types.EMPVisit 
+            HistoryRecord.HistoryType[] visitGroups = new HistoryRecord.HistoryType[]{ 
+                HistoryRecord.HistoryType.SELRABEXVisit, 
+                HistoryRecord.HistoryType.RN_Visit, 
+                HistoryRecord.HistoryType.EMPVisit 
             };
 
             List<uint> core = new List<uint>(); 
@@ -427,7 +432,7 @@ namespace SELRABEX.UI
 
             }
 
-            else if (e.Member == "CCPFrom" || e.Member == "CCPUntil")
+            else if (e.Member == "CCPFrom" || e.Member == "CCPTo")
             {
                 if (client != null)
                 {
@@ -439,7 +444,7 @@ namespace SELRABEX.UI
 
             else if (e.Member == "map")
             {
-                var from = Common.Company.Address + ", " + Common.Company.City + ", " + Common.Company.State + " " + Common.Company.Zip;
+                var from = Company.Address + ", " + Company.City + ", " + Company.State + " " + Company.Zip;
                 var dest = Persistence.Facade.Common.Services.ClientAddressService.GetReal(client)?.MapAddress ?? "";
                 // Both addresses are URI-escaped so commas and spaces in them can't break the
                 // query string. A client with no real address gets an empty destination.
@@ -468,6 +473,7 @@ namespace SELRABEX.UI
                 tr.Commit();
             } else {
                 tr.Rollback();
+                client = Client.Load((int)client.Id);
                 MessageBox.Show(errMsg);
             }
             // Refreshes every field whose name starts with "r_", whether or not the copy was
@@ -643,6 +649,7 @@ namespace SELRABEX.UI
             // The photo needs both the photo panel from the layout and a remote id. Any load
             // failure is swallowed, so a missing picture leaves the box empty rather than stopping
             // Fill.
+            if (photo != null) photo.Image = null;
             if (photo != null && client.RemoteId.HasValue){
                 photo.Width = 200; 
                 photo.Height = 400; 
@@ -650,7 +657,7 @@ namespace SELRABEX.UI
                     // The picture is looked up by a hash of the Medicaid number, not by the number
                     // itself.
                     var medicaidHash = FileNetworkItem.EncryptMedicaid(client.Medicaid); 
-                    photo.Load(TELBELIA.Persistence.Facade.Cloud.Common.RemoteUserFacade.ClientPictureUrl(medicaidHash));
+                    photo.Load(KDC.Persistence.Facade.Cloud.Common.RemoteUserFacade.ClientPictureUrl(medicaidHash));
                 } catch (Exception) {
 
                 } 

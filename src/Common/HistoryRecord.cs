@@ -74,12 +74,13 @@ namespace Common
         }
 
         /// <summary>
-        /// The whole record, under its own history type.
+        /// The whole record, under its own history type; a schedule line's refers to the client
+        /// as its schedule's does.
         /// </summary>
         public static bool UpdateItem<T>(Sql.BaseObject<T> item, IDbConnection conn, IDbTransaction tran, ref string err) where T : Sql.BaseObject<T>
         {
             string text = string.Join("<;>", item.DbValues.Select(kv => kv.Key + "<=>" + SqlMacros.SqlValue(kv.Value)));
-            DataItem di = item as DataItem;
+            DataItem di = item is global::Client.Schedule.Line ? (item as global::Client.Schedule.Line).Schedule : item as DataItem;
             return UpdateItem(conn, tran, ref err, item.Id, item.GetHistoryType(), text, di == null ? 0 : di.GetHistoryRefValue());
         }
     }

@@ -44,9 +44,7 @@ namespace SELRABEX.UI
         {
             grid_.Rows.Clear();
             foreach (ProgressNote note in ProgressNote.Load(DBUtils.OpenConnection, client_.Id))
-            {
                 grid_.Rows.Add(DTime.ToMMddyyyy(note.getDate("date"), "/"), note.getString("text"), note.getString("user"));
-            }
         }
 
         private void Add()

@@ -271,3 +271,19 @@ CREATE TABLE IF NOT EXISTS progress_notes (
   id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY, client INT UNSIGNED NOT NULL, date DATE NOT NULL,
   text TEXT NULL, user VARCHAR(100) NULL, KEY (client)
 );
+
+-- Dates closed for payroll or billing: no visit is moved onto them.
+CREATE TABLE IF NOT EXISTS locked_dates (
+  date DATE NOT NULL PRIMARY KEY
+);
+
+-- The PCS visits already paid to their employee.
+CREATE TABLE IF NOT EXISTS paid_visits (
+  visit INT UNSIGNED NOT NULL PRIMARY KEY
+);
+
+-- A client's MIF/CCNF letter, linked from selrabex_visits.letter and rn_visits.letter.
+CREATE TABLE IF NOT EXISTS letters (
+  id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+  client INT UNSIGNED NOT NULL, date DATE NOT NULL, text TEXT NULL, KEY (date)
+);

@@ -10,7 +10,7 @@ public class EmpVisit : Sql.IdObject<EmpVisit>
     /// <summary>
     /// Office visits by employee, then by day.
     /// </summary>
-    public class PersonDict_t : Dict2_t
+    public class PersonDict_t : Dictionary<uint, Dictionary<DateTime, List_t>>
     {
         public void Add(EmpVisit v)
         {

@@ -18,7 +18,15 @@ public static partial class Sql
     {
         public class List_t : List<T> { }
         public class Dict_t : Dictionary<uint, T> { }
-        public class Dict2_t : Dictionary<uint, Dictionary<DateTime, List_t>> { }
+        /// <summary>
+        /// Records by person, then by day: takes the plain dictionary of that shape as it is.
+        /// </summary>
+        public class Dict2_t
+        {
+            private Dictionary<uint, Dictionary<DateTime, List_t>> dict_;
+            public static implicit operator Dict2_t(Dictionary<uint, Dictionary<DateTime, List_t>> d) { return new Dict2_t { dict_ = d }; }
+            public bool ContainsKey(uint key) { return dict_.ContainsKey(key); }
+        }
 
         protected uint id_ = 0;
         protected Dictionary<string, object> values_ = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Sql = KDC.Persistence.Sql;
 using KDC.Persistence.SqlExceptions;
 using KDC.Persistence.SqlQueries;
 using KDC.Persistence.SqlConnections;
@@ -203,7 +202,7 @@ namespace SELRABEX
 
     private void gvTable_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
     {
-      if (blocksignals) return;
+      if (blocksignals || e.RowIndex < 0 || e.ColumnIndex < 0) return;
       var pv = gvTable.Rows[e.RowIndex].Tag as SELRABEXVisit;
       if (pv != null) {
         if (gvTable.Columns[e.ColumnIndex].Name.StartsWith("cLetter"))
@@ -318,7 +317,7 @@ namespace SELRABEX
 
     private void gvTable_CellMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
     {
-      if (blocksignals) return;
+      if (blocksignals || e.RowIndex < 0 || e.ColumnIndex < 0) return;
       var pv = gvTable.Rows[e.RowIndex].Tag as SELRABEXVisit;
       if (pv != null) {
         if( gvTable.Columns[ e.ColumnIndex ].Name.StartsWith( "cReport" ) ) {
@@ -357,11 +356,11 @@ namespace SELRABEX
               rn.set( "date", f.From );
               rn.set( "dateto", f.To );
               // Before the edited note is saved, every other note of this client whose start or
-              // end date falls inside the new From..To range is deleted, so the saved interval
-              // replaces the ones it overlaps. The exclusion on rn.Id leaves a note that already
-              // exists out of the delete; a new note has Id 0 and is only inserted after the
-              // delete runs.
-              string sql = "delete from report_notes where id <> {3} and client = {0} and (date>= {1} and date<={2} or dateto>={1} and dateto <={2})";
+              // end date falls inside the new From..To range, or that encloses it, is deleted, so
+              // the saved interval replaces the ones it overlaps. The exclusion on rn.Id leaves a
+              // note that already exists out of the delete; a new note has Id 0 and is only
+              // inserted after the delete runs.
+              string sql = "delete from report_notes where id <> {3} and client = {0} and (date>= {1} and date<={2} or dateto>={1} and dateto <={2} or date<{1} and dateto>{2})";
               sql = string.Format( sql, c.Id, SqlMacros.SqlValue( f.From ), SqlMacros.SqlValue( f.To ), rn.Id );
               int rowsAffected = Sql.DeleteRows( SqlMacros.QueryCommand( sql, dbo, tran ), ref err );
               success = rn.DBSave( dbo, tran, ref err );

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace SELRABEX
@@ -13,6 +15,10 @@ Commands:
   rnsend FROM TO    send the planned RN visits dated FROM to TO to the cloud
   rndownload        take the completed SV forms from the cloud
   employee ID...    the employee form on the first id, the ids as its prior/next list
+  visit ID          the PCS visit dialog; OK saves the visit, Delete deletes it
+  monthly DATE      the attendance review of the month of DATE (yyyy-MM-dd)
+  weekly DATE       the attendance review of the week from DATE
+  rnmissing YYYY-MM the clients' missing RN visits due in the month, to plan
   report attendance YYYY-MM          preview of the month's attendance of every program
   report weekemployees DATE          preview of the employees' week from DATE (yyyy-MM-dd)
   report weekclients DATE            preview of the clients' week from DATE
@@ -63,6 +69,45 @@ Commands:
                         // The form builds its fields as it loads, so the employee is loaded then.
                         form.Load += (s, e) => form.LoadEmployee(uint.Parse(args[1]));
                         Application.Run(form);
+                        return 0;
+                    }
+                case "visit":
+                    {
+                        SELRABEXVisit visit = null;
+                        IDbCommand cmd = SqlMacros.QueryCommand("select * from selrabex_visits where id = @id", conn);
+                        CMN.DB.AddParam(cmd, "id", uint.Parse(args[1]));
+                        if (!SELRABEXVisit.LoadOne(cmd, ref visit)) return 1;
+                        WeekAttendance visitWeek = new WeekAttendance(visit.EmployeeId, visit.Date);
+                        if (!visitWeek.Load(conn)) return 1;
+                        // The dialog only edits the visit: OK saves it, Delete (Abort) deletes it.
+                        DialogResult result = new SELRABEXVisitForm(visit, visitWeek).ShowDialog();
+                        string err = "";
+                        if (result == DialogResult.OK && !visit.DBSave(conn, null, ref err) || result == DialogResult.Abort && !visit.DBDelete(conn, null, ref err))
+                        {
+                            Console.WriteLine(err);
+                            return 1;
+                        }
+                        return 0;
+                    }
+                case "monthly":
+                case "weekly":
+                    Application.Run(new MonthlyReport(DateTime.Parse(args[1], CultureInfo.InvariantCulture), command == "weekly"));
+                    return 0;
+                case "rnmissing":
+                    {
+                        DateTime month = DateTime.ParseExact(args[1], "yyyy-MM", CultureInfo.InvariantCulture);
+                        Client.List_t clients = Client.NameOrdered(Client.ActiveClients(month, month.AddMonths(1).AddDays(-1)).ToArray());
+                        List<RNVisit.RNPlanInfo> plan = RNVisit.RNPlanInfo.LoadPlanInfoList(conn, clients.Select(c => (int)c.Id).ToList());
+                        if (plan == null) return 1;
+                        // Each client's first missing visit due in the month, keyed by the month's first day.
+                        Dictionary<uint, Dictionary<DateTime, RNVisit>> missing = new Dictionary<uint, Dictionary<DateTime, RNVisit>>();
+                        foreach (RNVisit.RNPlanInfo p in plan)
+                            if (p.MissingVisit != null && p.MissingVisit.Date.Year == month.Year && p.MissingVisit.Date.Month == month.Month && !missing.ContainsKey(p.MissingVisit.ClientId))
+                                missing[p.MissingVisit.ClientId] = new Dictionary<DateTime, RNVisit> { { month, p.MissingVisit } };
+                        RNMissingVisitsForm form = new RNMissingVisitsForm(month, missing, clients);
+                        Application.Run(form);
+                        if (form.AffectedClientIds.Count > 0)
+                            MessageBox.Show("RN visits planned for:\n" + string.Join("\n", form.AffectedClientIds.Select(id => Client.Get(id).FullName)));
                         return 0;
                     }
                 case "report":

@@ -118,14 +118,13 @@ namespace SELRABEX
 
         /// <summary>
         /// All or nothing: the first failed save stops the loop, rolls back every earlier save and
-        /// shows its message. An empty list leaves success false, so it rolls back and returns
-        /// false.
+        /// shows its message. An empty list commits nothing and returns true.
         /// </summary>
         public static bool DBSaveMessage(List<RNVisit> list, IDbConnection conn)
         {
             IDbTransaction tr = DBUtils.BeginTransaction(conn);
             string mess = "";
-            bool success = false;
+            bool success = true;
             foreach (RNVisit rep in list)
             {
                 success = rep.DBSave(conn, tr, ref mess);

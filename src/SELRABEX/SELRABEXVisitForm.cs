@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Common;
-using StepType = CMN.StepType;
+using StepType = Common.StepType;
+using TELBELIA = KDC;
 
 namespace SELRABEX
 {
@@ -63,11 +64,11 @@ namespace SELRABEX
                 var unitType = TELBELIA.Persistence.Facade.Cloud.Common.ClientBillingInfoFacade.GetUnitType(cl.Medicaid, visit_.Date, provider?.ProviderType ?? default(TELBELIA.DomainModel.Billing.MedicaidProviderType));
                 var curStep = (StepType.Type)Convert.ToInt32(btnUnitType.Tag);
                 switch (curStep) {
-                    case StepType.Type.FIFTEEN_MIN:
+                    case StepType.Type.Min15:
                         btnUnitType.Text = "15 min";
                         break;
 
-                    case StepType.Type.THIRTY_MIN:
+                    case StepType.Type.Min30:
                         btnUnitType.Text = "30 min";
                         break;
 
@@ -78,9 +79,9 @@ namespace SELRABEX
                 }
 
                 bool highlight = false;
-                if (unitType == TELBELIA.DomainModel.Cloud.Common.PCSUnitType.UNIT_15_MIN && curStep == StepType.Type.THIRTY_MIN)
+                if (unitType == TELBELIA.DomainModel.Cloud.Common.PCSUnitType.UNIT_15_MIN && curStep == StepType.Type.Min30)
                     highlight = true;
-                else if (unitType == TELBELIA.DomainModel.Cloud.Common.PCSUnitType.UNIT_30_MIN && curStep == StepType.Type.FIFTEEN_MIN)
+                else if (unitType == TELBELIA.DomainModel.Cloud.Common.PCSUnitType.UNIT_30_MIN && curStep == StepType.Type.Min15)
                     highlight = true;
 
                 if (highlight) {
@@ -107,11 +108,6 @@ namespace SELRABEX
 
         private bool Capture()
          {
-            // The critical-change test must run before the fields below overwrite visit_,
-            // otherwise the comparison would always see equal values.
-            if (visit_.Status != (SELRABEXVisit.Statuses)cobStatuses.SelectedItem
-                || visit_.EmployeeId != ((cobEmployees.SelectedItem == null) ? 0 : (cobEmployees.SelectedItem as Employee).Id)
-                || visit_.Code != btnPrivate.Text) criticalChanges = true;
             visit_.set("comment", teComment.Text);
             visit_.Status = (SELRABEXVisit.Statuses)cobStatuses.SelectedItem;
             visit_.SubType = (PCSSubType)cobSubType.SelectedItem;
@@ -131,11 +127,11 @@ namespace SELRABEX
             // Units are rescaled so the billed time stays the same. For example, 3 units of 30 min
             // become 6 units of 15 min. The other way uses integer division, so 5 units of 15 min
             // become 2 units of 30 min.
-            if (curStep == StepType.Type.FIFTEEN_MIN && visit_.Step == (uint)StepType.Type.THIRTY_MIN) {
+            if (curStep == StepType.Type.Min15 && visit_.Step == (uint)StepType.Type.Min30) {
                 criticalChanges = true;
                 visit_.Step = (uint)curStep;
                 visit_.Units = visit_.Units * 2;
-            } else if (curStep == StepType.Type.THIRTY_MIN && visit_.Step == (uint)StepType.Type.FIFTEEN_MIN) {
+            } else if (curStep == StepType.Type.Min30 && visit_.Step == (uint)StepType.Type.Min15) {
                 criticalChanges = true;
                 visit_.Step = (uint)curStep;
                 visit_.Units = visit_.Units / 2;
@@ -218,12 +214,14 @@ namespace SELRABEX
         }
 
         /// <summary>
-        /// Ok and Delete carry a DialogResult, so their Click handlers (CheckPaid) run before this
-        /// event. A paid visit sets doNotCloseForm, and the close is cancelled. The flag is then
-        /// reset so the next close attempt is judged again.
+        /// Ok and Delete are judged here, whether their Click handlers run before or after this
+        /// event: CheckPaid first, so a paid visit sets doNotCloseForm before Capture writes
+        /// anything, and the close is cancelled. The flag is then reset so the next close attempt
+        /// is judged again.
         /// </summary>
         private void SELRABEXVisitForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (DialogResult == System.Windows.Forms.DialogResult.OK || DialogResult == System.Windows.Forms.DialogResult.Abort) CheckPaid();
             if (doNotCloseForm)
             {
                 e.Cancel = true;
@@ -274,17 +272,20 @@ namespace SELRABEX
 
         private void button1_Click(object sender, EventArgs e)
         {
-            CheckPaid();
         }
 
         private void button3_Click(object sender, EventArgs e)
         {
-            CheckPaid();
         }
 
         private void CheckPaid() 
         {
             doNotCloseForm = false;
+            // The critical-change test must run before Capture overwrites visit_, otherwise the
+            // comparison would always see equal values.
+            if (visit_.Status != (SELRABEXVisit.Statuses)cobStatuses.SelectedItem
+                || visit_.EmployeeId != ((cobEmployees.SelectedItem == null) ? 0 : (cobEmployees.SelectedItem as Employee).Id)
+                || visit_.Code != btnPrivate.Text) criticalChanges = true;
             // Only saved visits (Id > 0) with a critical change are checked against payment. New
             // visits and edits that touch only comment, subtype, reason or warning pass.
             if (visit_?.Id > 0 && criticalChanges && PCSVisitService.IsPaid(visit_.Id, CMN.Adapt.Open)) {
@@ -317,12 +318,12 @@ namespace SELRABEX
                 var provider = Billing.MedicaidProvider.FindByDBId(pid);
                 var unitType = TELBELIA.Persistence.Facade.Cloud.Common.ClientBillingInfoFacade.GetUnitType(cl.Medicaid, visit_.Date, provider?.ProviderType ?? default(TELBELIA.DomainModel.Billing.MedicaidProviderType));
                 var curStep = (StepType.Type)Convert.ToInt32(btnUnitType.Tag);
-                if (unitType == TELBELIA.DomainModel.Cloud.Common.PCSUnitType.UNIT_15_MIN && curStep == StepType.Type.THIRTY_MIN) {
+                if (unitType == TELBELIA.DomainModel.Cloud.Common.PCSUnitType.UNIT_15_MIN && curStep == StepType.Type.Min30) {
                     criticalChanges = true;
-                    btnUnitType.Tag = StepType.Type.FIFTEEN_MIN;
-                } else if (unitType == TELBELIA.DomainModel.Cloud.Common.PCSUnitType.UNIT_30_MIN && curStep == StepType.Type.FIFTEEN_MIN) {
+                    btnUnitType.Tag = StepType.Type.Min15;
+                } else if (unitType == TELBELIA.DomainModel.Cloud.Common.PCSUnitType.UNIT_30_MIN && curStep == StepType.Type.Min15) {
                     criticalChanges = true;
-                    btnUnitType.Tag = StepType.Type.THIRTY_MIN;
+                    btnUnitType.Tag = StepType.Type.Min30;
                 }
 
                 RefreshUnitType();

@@ -299,3 +299,20 @@ namespace KDC.Persistence.Facade.LocalCloud
 namespace KDC.Persistence.Facade.Technical
 {
 }
+
+// MonthlyReport imports them; nothing of them is used.
+namespace KDC.Persistence.SqlExceptions
+{
+}
+
+namespace KDC.Persistence.SqlQueries
+{
+}
+
+namespace KDC.Persistence.SqlConnections
+{
+}
+
+namespace KDC.Persistence.Facade.Internal.Sql.Queries.Billing
+{
+}

@@ -51,6 +51,7 @@ namespace SELRABEX
       // 
       // gvTable
       // 
+      this.gvTable.AllowUserToAddRows = false;
       dataGridViewCellStyle1.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
       dataGridViewCellStyle1.BackColor = System.Drawing.SystemColors.Control;
       dataGridViewCellStyle1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
@@ -102,7 +103,7 @@ namespace SELRABEX
       this.cPrint.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.AllCells;
       this.cPrint.HeaderText = "Print";
       this.cPrint.Name = "cPrint";
-      this.cPrint.ReadOnly = true;
+      this.cPrint.ReadOnly = false;
       this.cPrint.Resizable = System.Windows.Forms.DataGridViewTriState.True;
       this.cPrint.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.Automatic;
       this.cPrint.Width = 53;

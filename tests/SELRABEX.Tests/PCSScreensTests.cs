@@ -235,6 +235,15 @@ public class PCSScreensTests
         Field<ComboBox>(form, "cobProviders").SelectedIndex = 2;
         Assert.Equal(new[] { "Clark, Cy", "03/10/2026" }, column("cDate"));
         form.Close();
+
+        // Closing saves the notes made from letters too; the weekly review shows its week.
+        Db.Exec("delete from report_notes where client = 3");
+        form = new MonthlyReport(new DateTime(2026, 3, 10), true);
+        form.Show();
+        gv = Field<DataGridView>(form, "gvTable");
+        Assert.Equal(new[] { "Clark, Cy", "03/10/2026" }, column("cDate"));
+        form.Close();
+        Assert.Equal("1", Scalar("select count(*) from report_notes where client = 3"));
     }
 
     [Fact]

@@ -11,21 +11,21 @@ namespace SELRABEX
     {
         const string Usage = @"SELRABEX COMMAND ARGS
 Commands:
-  comments          the comments dictionary
-  rnsend FROM TO    send the planned RN visits dated FROM to TO to the cloud
-  rndownload        take the completed SV forms from the cloud
-  employee ID...    the employee form on the first id, the ids as its prior/next list
-  visit ID          the PCS visit dialog; OK saves the visit, Delete deletes it
-  monthly DATE      the attendance review of the month of DATE (yyyy-MM-dd)
-  weekly DATE       the attendance review of the week from DATE
-  rnmissing YYYY-MM the clients' missing RN visits due in the month, to plan
+  client ID...                       the client form on the first id, the ids as its prior/next list
+  employee ID...                     the employee form on the first id, the ids as its prior/next list
+  visit ID                           the PCS visit dialog; OK saves the visit, Delete deletes it
+  monthly DATE                       the attendance review of the month of DATE (yyyy-MM-dd)
+  weekly DATE                        the attendance review of the week from DATE
+  rnmissing YYYY-MM                  the clients' missing RN visits due in the month, to plan
+  comments                           the comments dictionary
   report attendance YYYY-MM          preview of the month's attendance of every program
-  report weekemployees DATE          preview of the employees' week from DATE (yyyy-MM-dd)
+  report weekemployees DATE          preview of the employees' week from DATE
   report weekclients DATE            preview of the clients' week from DATE
   report weekemployee EMPLOYEE DATE  preview of the employee's week (Sunday to Saturday) of DATE
   report emergency CLIENT            preview of the client's emergency information
   report clientinfo CLIENT           preview of the client's information
-  client ID...      the client form on the first id, the ids as its prior/next list";
+  rnsend FROM TO                     send the planned RN visits dated FROM to TO to the cloud
+  rndownload                         take the completed SV forms from the cloud";
 
         /// <summary>
         /// Opens the local database, loads the caches the screens read and runs one command.

@@ -39,7 +39,7 @@ namespace SELRABEX
         /// </summary>
         public static SVVisit Find(uint clientId, DateTime date)
         {
-            IDbCommand cmd = Command(DBUtils.OpenConnection, null, "select * from " + DBTable + " where client = @p0 and date = @p1 order by id limit 1", clientId, date.Date);
+            IDbCommand cmd = KDC.Persistence.Rows.Command(DBUtils.OpenConnection, null, "select * from " + DBTable + " where client = @p0 and date = @p1 order by id limit 1", clientId, date.Date);
             using (IDataReader r = cmd.ExecuteReader())
             {
                 if (!r.Read()) return null;
@@ -62,13 +62,13 @@ namespace SELRABEX
             if (fieldsLoaded_ && !force) return;
             Dates.Clear();
             Texts.Clear();
-            IDbCommand cmd = Command(conn, null, "select name, value from " + DField.DBTable + " where visit = @p0 order by id", Id);
+            IDbCommand cmd = KDC.Persistence.Rows.Command(conn, null, "select name, value from " + DField.DBTable + " where visit = @p0 order by id", Id);
             using (IDataReader r = cmd.ExecuteReader())
             {
                 while (r.Read())
                     Dates[r.GetString(0)] = Convert.ToDateTime(r[1]);
             }
-            cmd = Command(conn, null, "select name, value from " + SField.DBTable + " where visit = @p0 order by id", Id);
+            cmd = KDC.Persistence.Rows.Command(conn, null, "select name, value from " + SField.DBTable + " where visit = @p0 order by id", Id);
             using (IDataReader r = cmd.ExecuteReader())
             {
                 while (r.Read())
@@ -103,7 +103,7 @@ namespace SELRABEX
         {
             try
             {
-                IDbCommand cmd = Command(conn, tran, Id == 0
+                IDbCommand cmd = KDC.Persistence.Rows.Command(conn, tran, Id == 0
                     ? "insert into " + DBTable + " (client, date, userrecord, daterecord) values (@p0, @p1, @p2, @p3); select last_insert_id()"
                     : "update " + DBTable + " set client = @p0, date = @p1, userrecord = @p2, daterecord = @p3 where id = @p4; select @p4",
                     ClientId, Date.Date, UserRecord, DateRecord, Id);
@@ -146,17 +146,9 @@ namespace SELRABEX
             Exec(conn, tran, "delete from " + SField.DBTable + " where visit = @p0", Id);
         }
 
-        private static IDbCommand Command(IDbConnection conn, IDbTransaction tran, string sql, params object[] args)
-        {
-            IDbCommand cmd = SqlMacros.QueryCommand(sql, conn, tran);
-            for (int i = 0; i < args.Length; i++)
-                CMN.DB.AddParam(cmd, "p" + i, args[i]);
-            return cmd;
-        }
-
         private static void Exec(IDbConnection conn, IDbTransaction tran, string sql, params object[] args)
         {
-            Command(conn, tran, sql, args).ExecuteNonQuery();
+            KDC.Persistence.Rows.Command(conn, tran, sql, args).ExecuteNonQuery();
         }
     }
 }

@@ -26,8 +26,8 @@ namespace KDC.Persistence.Facade.Cloud.PCS
             int index = 0;
             foreach (NurseVisit v in visits)
             {
-                Exec(conn, "delete from nurse_visits where visitid = @p0 and status = @p1", v.VisitId, (int)NurseVisitStatus.Prepared);
-                Exec(conn, "insert into nurse_visits (visitid, medicaid, visitdate, previousvisitdate, firstname, lastname, middlename, address, dob, "
+                Rows.Exec(conn, "delete from nurse_visits where visitid = @p0 and status = @p1", v.VisitId, (int)NurseVisitStatus.Prepared);
+                Rows.Exec(conn, "insert into nurse_visits (visitid, medicaid, visitdate, previousvisitdate, firstname, lastname, middlename, address, dob, "
                     + "status, email, previoussvform, context, username, sent) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14)",
                     v.VisitId, v.Medicaid, v.VisitDate.Date, v.PreviousVisitDate?.Date, v.FirstName, v.LastName, v.MiddleName, v.Address, v.DOB.Date,
                     v.Status, v.EMail, v.PreviousSVForm, v.Context, username, DateTime.Now);
@@ -67,15 +67,7 @@ namespace KDC.Persistence.Facade.Cloud.PCS
         public static void Close(List<NurseVisit> visits, IDbConnection conn)
         {
             foreach (NurseVisit v in visits)
-                Exec(conn, "update nurse_visits set status = @p0 where id = @p1", (int)NurseVisitStatus.Closed, v.Id);
-        }
-
-        static void Exec(IDbConnection conn, string sql, params object[] args)
-        {
-            IDbCommand cmd = SqlMacros.QueryCommand(sql, conn);
-            for (int i = 0; i < args.Length; i++)
-                CMN.DB.AddParam(cmd, "p" + i, args[i]);
-            cmd.ExecuteNonQuery();
+                Rows.Exec(conn, "update nurse_visits set status = @p0 where id = @p1", (int)NurseVisitStatus.Closed, v.Id);
         }
     }
 }

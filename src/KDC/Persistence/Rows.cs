@@ -9,13 +9,21 @@ namespace KDC.Persistence
     /// </summary>
     public static class Rows
     {
-        public static List<T> Read<T>(IDbConnection conn, string sql, Func<IDataRecord, T> make, params object[] args)
+        /// <summary>
+        /// The statement with its arguments as the parameters @p0, @p1 …
+        /// </summary>
+        public static IDbCommand Command(IDbConnection conn, IDbTransaction tran, string sql, params object[] args)
         {
-            IDbCommand cmd = SqlMacros.QueryCommand(sql, conn);
+            IDbCommand cmd = SqlMacros.QueryCommand(sql, conn, tran);
             for (int i = 0; i < args.Length; i++)
                 CMN.DB.AddParam(cmd, "p" + i, args[i]);
+            return cmd;
+        }
+
+        public static List<T> Read<T>(IDbConnection conn, string sql, Func<IDataRecord, T> make, params object[] args)
+        {
             List<T> res = new List<T>();
-            using (IDataReader r = cmd.ExecuteReader())
+            using (IDataReader r = Command(conn, null, sql, args).ExecuteReader())
             {
                 while (r.Read())
                     res.Add(make(r));
@@ -28,10 +36,7 @@ namespace KDC.Persistence
         /// </summary>
         public static object Exec(IDbConnection conn, string sql, params object[] args)
         {
-            IDbCommand cmd = SqlMacros.QueryCommand(sql, conn);
-            for (int i = 0; i < args.Length; i++)
-                CMN.DB.AddParam(cmd, "p" + i, args[i]);
-            return cmd.ExecuteScalar();
+            return Command(conn, null, sql, args).ExecuteScalar();
         }
 
         public static string Str(IDataRecord r, string column)

@@ -14,15 +14,24 @@ public static class DBUtils
     {
         get
         {
-            if (conn_ == null)
-                conn_ = new MySqlConnection(ConfigurationManager.ConnectionStrings["Local"].ConnectionString);
-            if (conn_.State != ConnectionState.Open)
-            {
-                conn_.Close();
-                conn_.Open();
-            }
-            return conn_;
+            return conn_ = Opened(conn_, "Local");
         }
+    }
+
+    /// <summary>
+    /// The connection, made from App.config's connection string of that name when null, opened
+    /// again when it has closed.
+    /// </summary>
+    public static MySqlConnection Opened(MySqlConnection conn, string name)
+    {
+        if (conn == null)
+            conn = new MySqlConnection(ConfigurationManager.ConnectionStrings[name].ConnectionString);
+        if (conn.State != ConnectionState.Open)
+        {
+            conn.Close();
+            conn.Open();
+        }
+        return conn;
     }
 
     public static IDbTransaction BeginTransaction(IDbConnection conn)

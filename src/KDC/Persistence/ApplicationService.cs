@@ -1,4 +1,3 @@
-using System.Configuration;
 using System.Data;
 using MySqlConnector;
 
@@ -18,14 +17,7 @@ namespace KDC.Persistence.Facade.Common
         {
             get
             {
-                if (cloud_ == null)
-                    cloud_ = new MySqlConnection(ConfigurationManager.ConnectionStrings["Cloud"].ConnectionString);
-                if (cloud_.State != ConnectionState.Open)
-                {
-                    cloud_.Close();
-                    cloud_.Open();
-                }
-                return cloud_;
+                return cloud_ = DBUtils.Opened(cloud_, "Cloud");
             }
         }
     }

@@ -235,6 +235,11 @@ namespace KDC.Persistence.Billing
 {
     public static class LockInProviderFacade
     {
+        static LockInProvider Make(IDataRecord r)
+        {
+            return new LockInProvider { LockInProviderId = (int)Rows.Int(r, "id"), ShortName = Rows.Str(r, "shortname"), Name = Rows.Str(r, "name"), DbId = Rows.Int(r, "dbid") };
+        }
+
         /// <summary>
         /// The cloud program with that id; null for none or an unknown id.
         /// </summary>
@@ -243,7 +248,7 @@ namespace KDC.Persistence.Billing
             if (lockInProviderId == null) return null;
             IDbConnection conn = KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection;
             return Rows.Read(conn, "select * from lockin_providers where id = @p0",
-                r => new LockInProvider { LockInProviderId = (int)Rows.Int(r, "id"), ShortName = Rows.Str(r, "shortname"), Name = Rows.Str(r, "name"), DbId = Rows.Int(r, "dbid") },
+                Make,
                 lockInProviderId.Value).FirstOrDefault();
         }
 
@@ -255,7 +260,7 @@ namespace KDC.Persistence.Billing
             get
             {
                 return Rows.Read(KDC.Persistence.Facade.Common.ApplicationService.Current.CloudConnection, "select * from lockin_providers order by shortname",
-                    r => new LockInProvider { LockInProviderId = (int)Rows.Int(r, "id"), ShortName = Rows.Str(r, "shortname"), Name = Rows.Str(r, "name"), DbId = Rows.Int(r, "dbid") });
+                    Make);
             }
         }
     }

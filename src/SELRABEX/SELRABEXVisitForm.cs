@@ -286,9 +286,9 @@ namespace SELRABEX
             if (visit_.Status != (SELRABEXVisit.Statuses)cobStatuses.SelectedItem
                 || visit_.EmployeeId != ((cobEmployees.SelectedItem == null) ? 0 : (cobEmployees.SelectedItem as Employee).Id)
                 || visit_.Code != btnPrivate.Text) criticalChanges = true;
-            // Only saved visits (Id > 0) with a critical change are checked against payment. New
-            // visits and edits that touch only comment, subtype, reason or warning pass.
-            if (visit_?.Id > 0 && criticalChanges && PCSVisitService.IsPaid(visit_.Id, CMN.Adapt.Open)) {
+            // Only saved visits (Id > 0) with a critical change or a Delete are checked against
+            // payment. New visits and edits that touch only comment, subtype, reason or warning pass.
+            if (visit_?.Id > 0 && (criticalChanges || DialogResult == System.Windows.Forms.DialogResult.Abort) && PCSVisitService.IsPaid(visit_.Id, CMN.Adapt.Open)) {
                 doNotCloseForm = true;
                 MessageBox.Show("This visit is already paid to employee. You can't modify or delete it");
             }

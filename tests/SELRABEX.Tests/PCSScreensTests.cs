@@ -165,10 +165,10 @@ public class PCSScreensTests
         const string paid = "This visit is already paid to employee. You can't modify or delete it";
         Func<string, Action<Form>> click = name => f => Field<Button>(f, name).PerformClick();
         List<string> messages = Start(new[] { "visit", "2" },
-            f => Field<ComboBox>(f, "cobStatuses").SelectedItem = SELRABEXVisit.Statuses.Billable, click("btnOk"), click("btnDelete"),
+            click("btnDelete"), f => Field<ComboBox>(f, "cobStatuses").SelectedItem = SELRABEXVisit.Statuses.Billable, click("btnOk"), click("btnDelete"),
             f => { Field<ComboBox>(f, "cobStatuses").SelectedItem = SELRABEXVisit.Statuses.Visited; Field<ComboBox>(f, "cobEmployees").SelectedIndex = 1; },
             click("btnOk"), click("button2"));
-        Assert.Equal(new[] { paid, paid, paid }, messages);
+        Assert.Equal(new[] { paid, paid, paid, paid }, messages);
         Assert.Equal("2|1", Scalar("select concat_ws('|', status, employee) from selrabex_visits where id = 2"));
 
         // Edits that are not critical are saved.

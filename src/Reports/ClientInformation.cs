@@ -80,7 +80,7 @@ namespace Reports
             Pairs(table, g, "NAME:", client_.FullName, "DATE OF BIRTH:", DTime.ToMMddyyyy(client_.getDate("DBirth"), "/"));
             Pairs(table, g, "SSN:", client_.SSNReport, "MEDICAID #", client_.Medicaid, "MEDICARE #", ClientInsuranceService.Get(client_).Medicare);
             Pairs(table, g, "SEX:", SexService.GetName(client_), "RACE:", RaceService.GetName(client_), "MARITAL STATUS:", MaritalService.GetName(client_));
-            Pairs(table, g, "LANGUAGE:", client_.getString("Language"), "CULTURE:", client_.CultureName);
+            Pairs(table, g, "LANGUAGE:", string.Join(",", Employee.Language.FromIdListNames(client_.getString("Language"))), "CULTURE:", client_.CultureName);
 
             var ca = ClientAddressService.GetReal(client_);
             var cp = ClientAddressService.GetPhones(client_);

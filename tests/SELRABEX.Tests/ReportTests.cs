@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Linq;
 using System.Reflection;
@@ -72,11 +74,16 @@ public class ReportTests
     /// </summary>
     static int Pages(Reports.PrintReport r)
     {
+        return Render(r).Length;
+    }
+
+    static PreviewPageInfo[] Render(Reports.PrintReport r)
+    {
         PrintDocument doc = (PrintDocument)typeof(Reports.PrintReport).GetField("doc_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(r);
         PreviewPrintController pc = new PreviewPrintController();
         doc.PrintController = pc;
         doc.Print();
-        return pc.GetPreviewPageInfo().Length;
+        return pc.GetPreviewPageInfo();
     }
 
     [Fact]
@@ -180,6 +187,22 @@ public class ReportTests
             Assert.Equal(2, Pages(new Reports.ClientEmergencyInformation(Client.Get(id), new DateTime(2026, 3, 10))));
             Assert.Equal(1, Pages(new Reports.ClientInformation(Client.Get(id), new DateTime(2026, 3, 10))));
         }
+
+        // The LANGUAGE line names the stored ids: 1,2 prints as the one language named
+        // "English,Russian" does; no language prints as an id no language has.
+        Db.Exec("delete from languages; insert into languages (id, name) values (1, 'English'), (2, 'Russian'), (3, 'English,Russian')");
+        Employee.LoadAll(Db.Conn);
+        Func<string, string> page = language =>
+        {
+            Client.Get(1).set("Language", language);
+            using (MemoryStream png = new MemoryStream())
+            {
+                Render(new Reports.ClientInformation(Client.Get(1), new DateTime(2026, 3, 10)))[0].Image.Save(png, ImageFormat.Png);
+                return Convert.ToBase64String(png.ToArray());
+            }
+        };
+        Assert.Equal(page("3"), page("1,2"));
+        Assert.Equal(page("9"), page(""));
     }
 
     [Fact]

@@ -76,6 +76,11 @@ namespace Reports
                 dlg.Text = doc_.DocumentName;
                 dlg.StartPosition = FormStartPosition.Manual;
                 dlg.Bounds = Screen.PrimaryScreen.WorkingArea;
+                // Mono's print button (the toolbar's first) only writes a line: it prints the
+                // document to the default printer here, through a plain controller, as the
+                // preview's own reaches no printer.
+                if (Type.GetType("Mono.Runtime") != null && dlg.Controls[0] is ToolBar bar)
+                    bar.ButtonClick += (s, e) => { if (e.Button == bar.Buttons[0]) { doc_.PrintController = new StandardPrintController(); doc_.Print(); } };
                 dlg.ShowDialog();
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -229,9 +230,20 @@ public class PCSScreensTests
         Steps(() => edit(1), f => f.DialogResult = DialogResult.Abort);
         Assert.Equal("Apart,Bob,MIF: in hospital", Scalar("select group_concat(text order by text) from report_notes"));
 
-        // PRINT previews; another program reloads the list.
+        // PRINT previews, and the preview's print button prints to the default printer, whose
+        // PDF lands in ~/PDF; another program reloads the list.
         gv.Rows[0].Cells["cPrint"].Value = true;
-        Steps(() => Field<Button>(form, "button2").PerformClick(), f => { Assert.IsType<PrintPreviewDialog>(f); f.DialogResult = DialogResult.Cancel; });
+        string pdfs = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+        Func<int> printed = () => Directory.Exists(pdfs) ? Directory.GetFiles(pdfs).Length : 0;
+        int before = printed();
+        Steps(() => Field<Button>(form, "button2").PerformClick(), f =>
+        {
+            ToolBar bar = Assert.IsType<PrintPreviewDialog>(f).Controls.OfType<ToolBar>().Single();
+            typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(bar.Buttons[0]) });
+            f.DialogResult = DialogResult.Cancel;
+        });
+        for (int i = 0; i < 60 && printed() == before; i++) System.Threading.Thread.Sleep(500);
+        Assert.Equal(before + 1, printed());
         Field<ComboBox>(form, "cobProviders").SelectedIndex = 2;
         Assert.Equal(new[] { "Clark, Cy", "03/10/2026" }, column("cDate"));
         form.Close();

@@ -1,8 +1,8 @@
 using System;
-using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -69,14 +69,14 @@ public class ReportTests
         return f;
     }
 
-    /// <summary>
-    /// Renders every page as the print preview does and counts them.
-    /// </summary>
     static int Pages(Reports.PrintReport r)
     {
         return Render(r).Length;
     }
 
+    /// <summary>
+    /// Renders every page as the print preview does.
+    /// </summary>
     static PreviewPageInfo[] Render(Reports.PrintReport r)
     {
         PrintDocument doc = (PrintDocument)typeof(Reports.PrintReport).GetField("doc_", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(r);
@@ -191,7 +191,7 @@ public class ReportTests
         // The LANGUAGE line names the stored ids: 1,2 prints as the one language named
         // "English,Russian" does; no language prints as an id no language has.
         Db.Exec("delete from languages; insert into languages (id, name) values (1, 'English'), (2, 'Russian'), (3, 'English,Russian')");
-        Employee.LoadAll(Db.Conn);
+        Employee.Language.Load(Db.Conn);
         Func<string, string> page = language =>
         {
             Client.Get(1).set("Language", language);

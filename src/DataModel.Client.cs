@@ -781,9 +781,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
                 Dictionary<string, object> values = new Dictionary<string, object>();
                 values["firstname"] = FirstName;
                 values["lastname"] = LastName;
-                // The masked SSNReport form is what gets written to the ssn column here, not the
-                // raw stored value.
-                values["ssn"] = SSNReport;
+                values["ssn"] = SSN;
                 long newId = 0;
                 IDbCommand cmd = CMN.DB.InsertCommand(conn, tran, "clients", values, "id", null, null);
                 if (CMN.DB.InsertRow(cmd, ref newId, ref err))

@@ -567,8 +567,8 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
     {
         get
         {
-            // A visit with no Shift throws here, because Shift is null when step or len is 0.
-            if (EmployeeId == 0 || ClientId == 0 || Status == Statuses.None || Shift.Length == 0)
+            // A visit with no Shift, because step or len is 0, is invalid too.
+            if (EmployeeId == 0 || ClientId == 0 || Status == Statuses.None || Shift == null || Shift.Length == 0)
                 return true;
             return false;
         }

@@ -41,7 +41,7 @@ CREATE TABLE IF NOT EXISTS nurse_visits (
   id INT AUTO_INCREMENT PRIMARY KEY, visitid INT NOT NULL, medicaid VARCHAR(30) NULL,
   visitdate DATE NOT NULL, previousvisitdate DATE NULL, firstname VARCHAR(100) NULL,
   lastname VARCHAR(100) NULL, middlename VARCHAR(100) NULL, address VARCHAR(300) NULL,
-  dob DATE NOT NULL, status INT NOT NULL, email VARCHAR(200) NULL, previoussvform LONGTEXT NULL,
+  dob DATE NULL, status INT NOT NULL, email VARCHAR(200) NULL, previoussvform LONGTEXT NULL,
   context LONGTEXT NULL, svform LONGTEXT NULL, username VARCHAR(100) NULL, sent DATETIME NULL,
   KEY (visitid), KEY (status)
 );

@@ -30,7 +30,7 @@ namespace KDC.DomainModel.Cloud.PCS
         public string LastName { get; set; }
         public string MiddleName { get; set; }
         public string Address { get; set; }
-        public DateTime DOB { get; set; }
+        public DateTime? DOB { get; set; }
         public int Status { get; set; }
         public string EMail { get; set; }
         public string PreviousSVForm { get; set; }

@@ -45,7 +45,7 @@ namespace Report
             if (borderw > 0)
             {
                 float x = real.Left;
-                Pen pen = new Pen(DrawBrush, borderw);
+                using Pen pen = new Pen(DrawBrush, borderw);
                 for (int i = 0; i < border_par.Count - 1; i++)
                 {
                     float l = border_par[i];
@@ -56,7 +56,7 @@ namespace Report
             borderw = OuterBorderWidth;
             if (borderw > 0)
             {
-                Pen pen = new Pen(DrawBrush, borderw);
+                using Pen pen = new Pen(DrawBrush, borderw);
                 g.DrawRectangle(pen, real.X, real.Y, real.Width, real.Height);
             }
         }

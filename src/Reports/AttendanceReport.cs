@@ -260,11 +260,9 @@ namespace Reports
 
                 w.Add(i+1, 0, text, styleSmaller);
                 w.GetCell(i+1, 0).outerBorderWidth = 0.01f;
-                // The same header row height is subtracted once per week, so heightLeft shrinks by
-                // rowHeight × weeks.Count, not by one row.
                 w.Rows[0].Height = rowHeight;
-                heightLeft-=rowHeight;
             }
+            heightLeft-=rowHeight;
 
             w.Add(weekTableCol, 0, "Allow", styleSmall);
             w.GetCell(weekTableCol, 0).outerBorderWidth = 0.01f;

@@ -59,9 +59,9 @@ namespace Reports
             float heightPerLeft = 4.5f;
             n.Columns[0].Width = 0.5f;
             List<TimeSpan[]> times = week_.Times;
-            // With no time slots, a single 8:00–23:00 slot is used. This changes week_.Times
-            // itself, so the default stays for later prints.
-            if (times.Count == 0) times.Add(new TimeSpan[] { new TimeSpan(8, 0, 0), new TimeSpan(23, 0, 0) });
+            // With no time slots, hourly slots from 8:00 to 23:00 are used. This changes
+            // week_.Times itself, so the default stays for later prints.
+            if (times.Count == 0) for (int hour = 8; hour < 23; hour++) times.Add(new TimeSpan[] { new TimeSpan(hour, 0, 0), new TimeSpan(hour + 1, 0, 0) });
             float heightPerHour = heightPerLeft / times.Count;
 
             int row = 1;
@@ -85,24 +85,24 @@ namespace Reports
 
                 foreach (SELRABEXVisit pv in week_.SELRABEX.Get(week_.EmployeeId, date, false))
                 {
-                    // Keys are shift start times shared across SELRABEX, RN and office visits. Two
-                    // visits starting at the same time on one day make Add throw.
-                    row_h.Add(pv.Shift.StartTime, pv);
-                    e_row_h.Add(pv.Shift.StartTime, pv.Shift.EndTime);
+                    // Keys are shift start times shared across SELRABEX, RN and office visits. Of two
+                    // visits starting at the same time on one day, the later one listed is drawn.
+                    row_h[pv.Shift.StartTime] = pv;
+                    e_row_h[pv.Shift.StartTime] = pv.Shift.EndTime;
                     len[(int)date.DayOfWeek] += pv.Shift.EndTime - pv.Shift.StartTime;
                 }
 
                 foreach (RNVisit pv in week_.RN.Get(week_.EmployeeId, date, false))
                 {
-                    row_h.Add(pv.Shift.StartTime, pv);
-                    e_row_h.Add(pv.Shift.StartTime, pv.Shift.EndTime);
+                    row_h[pv.Shift.StartTime] = pv;
+                    e_row_h[pv.Shift.StartTime] = pv.Shift.EndTime;
                     len[(int)date.DayOfWeek] += pv.Shift.EndTime - pv.Shift.StartTime;
                 }
 
                 foreach (EmpVisit pv in week_.EMP.Get(week_.EmployeeId, date))
                 {
-                    row_h.Add(pv.Shift.StartTime, pv);
-                    e_row_h.Add(pv.Shift.StartTime, pv.Shift.EndTime);
+                    row_h[pv.Shift.StartTime] = pv;
+                    e_row_h[pv.Shift.StartTime] = pv.Shift.EndTime;
                     len[(int)date.DayOfWeek] += pv.Shift.EndTime - pv.Shift.StartTime;
                 }
 
@@ -119,7 +119,7 @@ namespace Reports
                     // A gap row fills the time between the previous shift's end and this shift's
                     // start. For example, with 15 slots over 4.5 units (0.3 per hour), a shift at
                     // 10:00 after a grid start of 8:00 needs 0.6 of height. Overlapping shifts
-                    // give a negative gap, which adds no row but still reduces usedHeight.
+                    // give a negative gap, which adds no row and no height.
                     float row_heigth = (float)(keys[i] - start).TotalHours * heightPerHour - usedHeight;
                     if (row_heigth > 0)
                     {
@@ -128,7 +128,7 @@ namespace Reports
                         hRow++;
                     }
 
-                    usedHeight += row_heigth;
+                    usedHeight += Math.Max(row_heigth, 0);
 
                     float current_heigth = (float)(e_row_h[keys[i]] - keys[i]).TotalHours * heightPerHour;
                     usedHeight += current_heigth;

@@ -62,7 +62,7 @@ namespace SELRABEX
 					LastName = client.LastName,
 					MiddleName = client.MidName,
 					Address = client.FullRealAddress,
-					DOB = client.DOB.Value,
+					DOB = client.DOB,
 					Status = (int)NurseVisitStatus.Prepared,
 					EMail = emp != null && !string.IsNullOrEmpty( emp.EMail ) ? emp.EMail : null,
 				};

@@ -177,7 +177,7 @@ namespace SELRABEX
 
         private void btnDate_Click(object sender, EventArgs e)
         {
-            Utils.Dialog.AskDate ad = new Utils.Dialog.AskDate();
+            using Utils.Dialog.AskDate ad = new Utils.Dialog.AskDate();
             ad.Date = new DTime(visit_.Date);
             if (ad.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -185,13 +185,14 @@ namespace SELRABEX
                 if (VisitLock.CheckLock(ad.Date.Date, DBUtils.OpenConnection)) return;
                 if (visit_.Date != ad.Date.Date) criticalChanges = true;
                 visit_.Date = ad.Date.Date;
-                Fill();
+                btnDate.Text = DTime.ToMMddyyyy(visit_.Date,"/");
+                RefreshUnitType();
             }
         }
 
         private void btnShift_Click(object sender, EventArgs e)
         {
-            ShiftForm sf = new ShiftForm(visit_.Shift);
+            using ShiftForm sf = new ShiftForm(visit_.Shift);
             if (sf.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 Shift ash = visit_.Shift.Copy;
@@ -237,7 +238,7 @@ namespace SELRABEX
 
         private void btnClient_Click(object sender, EventArgs e)
         {
-            SELRABEX.UI.ClientsForm clf = new SELRABEX.UI.ClientsForm();
+            using SELRABEX.UI.ClientsForm clf = new SELRABEX.UI.ClientsForm();
             clf.SelectMode = true;
             if (clf.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {

@@ -177,6 +177,8 @@ public class ClientFormTests
         Db.Clients(People, Cloud);
         using (ClientForm form = Open(2, 3))
         {
+            // Not yet in the cloud: no programs to edit.
+            Assert.Equal(0, Dialog(() => Find<Button>(form, "ProgramButton").PerformClick()));
             Find<Button>(form, "btnRemoteClient").PerformClick();
             Assert.Equal(8, Convert.ToInt32(Db.Scalar("select remoteId from clients where id = 2")));
             Assert.Equal("remoteId<=>8", Db.Scalar("select text from history where record = 2 and type = 1"));

@@ -92,6 +92,7 @@ public class ClientTests
 
         Client max = new Client("Moe", "Max", "987654321");
         Assert.True(max.Create(Db.Conn, null, ref err));
+        Assert.Equal("987654321", Db.Scalar("select ssn from clients where id = " + max.Id));
         Client.LoadAll(true);
         Assert.Equal(new DateTime(1940, 2, 3), Client.Get(lee.Id).RealDOB);
         Assert.Equal("Max", Client.Get(max.Id).FirstName);

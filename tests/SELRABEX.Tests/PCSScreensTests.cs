@@ -119,11 +119,13 @@ public class PCSScreensTests
             Assert.True(Field<Button>(f, "btnLetter").Visible);
             Field<ComboBox>(f, "cobCancel").SelectedIndex = 0;
             Field<TextBox>(f, "teComment").Text = "Called off";
-            Field<Button>(f, "btnOk").PerformClick();
-        });
+            Field<Button>(f, "btnDate").PerformClick();
+        }, f => { ((Utils.Dialog.AskDate)f).Date = new DTime(new DateTime(2026, 3, 11)); f.DialogResult = DialogResult.OK; },
+        // A new date keeps the edits.
+        f => Field<Button>(f, "btnOk").PerformClick());
         Assert.Empty(messages);
         // 4 units of 15 minutes are saved as 2 of 30.
-        Assert.Equal("4|1|JF|3|2|Called off", Scalar("select concat_ws('|', status, creason, code, step, len, comment) from selrabex_visits where id = 1"));
+        Assert.Equal("2026-03-11|4|1|JF|3|2|Called off", Scalar("select concat_ws('|', date, status, creason, code, step, len, comment) from selrabex_visits where id = 1"));
     }
 
     [Fact]

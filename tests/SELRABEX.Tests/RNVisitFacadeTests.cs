@@ -7,7 +7,7 @@ using Xunit;
 public class RNVisitFacadeTests
 {
     const string People = @"insert into clients (id, firstName, lastName, midName, medicaid, d_birth, r_address, r_city, r_state, r_zip, allergies, remoteId) values
-            (1, 'Ann', 'Adams', 'B', 'M1', '1940-05-06', '1 Elm', 'Tulsa', 'OK', '74101', 'Penicillin', 501), (2, 'Bob', 'Brown', '', 'M2', '1950-07-08', '2 Oak', 'Tulsa', 'OK', '74102', '', null);
+            (1, 'Ann', 'Adams', 'B', 'M1', '1940-05-06', '1 Elm', 'Tulsa', 'OK', '74101', 'Penicillin', 501), (2, 'Bob', 'Brown', '', 'M2', null, '2 Oak', 'Tulsa', 'OK', '74102', '', null);
         insert into client_enroll (client, date, value) values (1, '2025-01-01', 1), (2, '2025-01-01', 1);
         insert into personal.employees (id, firstname, lastname, email) values (1, 'Nina', 'Nurse', 'nina@x.org');
         insert into rn_visits (id, client, employee, date, status, step, start, len) values (1, 1, 1, '2026-01-15', 2, 4, '09:00', 4),
@@ -46,7 +46,9 @@ public class RNVisitFacadeTests
         Assert.Equal("81 mg", (string)ctx[1]["rows"][0]["Dose"]);
         Assert.Equal("Hypertension", (string)ctx[2]["rows"][1]["I10"]);
 
+        // Bob's date of birth is not on file.
         var bob = rows[1];
+        Assert.Equal(DBNull.Value, bob["dob"]);
         Assert.Equal(DBNull.Value, bob["previousvisitdate"]);
         Assert.Equal(DBNull.Value, bob["previoussvform"]);
         Assert.Equal(DBNull.Value, bob["email"]);

@@ -157,8 +157,9 @@ public class ReportTests
     [Fact]
     public void WeekEmployeePrintsOnePage()
     {
+        // On Monday an RN visit starts with the PCS visit, at 9:00.
         Data(Programs + Staff + Clients(1, 2, 80) + Visits(1, 1, 1, 9, 2, "2026-03-09", "2026-03-11") + @"
-            insert into rn_visits (client, employee, date, status, step, start, len) values (2, 1, '2026-03-10', 2, 4, '13:00', 4);
+            insert into rn_visits (client, employee, date, status, step, start, len) values (2, 1, '2026-03-10', 2, 4, '13:00', 4), (2, 1, '2026-03-09', 2, 4, '09:00', 4);
             insert into emp_visits (employee, date, step, start, len) values (1, '2026-03-12', 4, '07:00', 4);
             insert into week_notes (employee, date, note, personalnote) values (1, '2026-03-08', 'Timesheets on Friday', '')");
         WeekAttendance week = new WeekAttendance(1, new DateTime(2026, 3, 12));

@@ -160,6 +160,10 @@ public class VisitTests
         r.EmployeeId = 0;
         r.GetDrawColors(ref back, ref fore);
         Assert.Equal(Global.Config.InvalidBGColor, back);
+        r.EmployeeId = 1;
+        r.Shift = null;
+        r.GetDrawColors(ref back, ref fore);
+        Assert.Equal(Global.Config.InvalidBGColor, back);
     }
 
     [Fact]

@@ -29,7 +29,7 @@ namespace KDC.Persistence.Facade.Cloud.PCS
                 Rows.Exec(conn, "delete from nurse_visits where visitid = @p0 and status = @p1", v.VisitId, (int)NurseVisitStatus.Prepared);
                 Rows.Exec(conn, "insert into nurse_visits (visitid, medicaid, visitdate, previousvisitdate, firstname, lastname, middlename, address, dob, "
                     + "status, email, previoussvform, context, username, sent) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12, @p13, @p14)",
-                    v.VisitId, v.Medicaid, v.VisitDate.Date, v.PreviousVisitDate?.Date, v.FirstName, v.LastName, v.MiddleName, v.Address, v.DOB.Date,
+                    v.VisitId, v.Medicaid, v.VisitDate.Date, v.PreviousVisitDate?.Date, v.FirstName, v.LastName, v.MiddleName, v.Address, v.DOB?.Date,
                     v.Status, v.EMail, v.PreviousSVForm, v.Context, username, DateTime.Now);
                 if (progress != null)
                     progress.Progress(++index);
@@ -52,7 +52,7 @@ namespace KDC.Persistence.Facade.Cloud.PCS
                 LastName = Rows.Str(r, "lastname"),
                 MiddleName = Rows.Str(r, "middlename"),
                 Address = Rows.Str(r, "address"),
-                DOB = Convert.ToDateTime(r["dob"]),
+                DOB = r["dob"] is DBNull ? (DateTime?)null : Convert.ToDateTime(r["dob"]),
                 Status = (int)Rows.Int(r, "status"),
                 EMail = Rows.Str(r, "email"),
                 PreviousSVForm = Rows.Str(r, "previoussvform"),

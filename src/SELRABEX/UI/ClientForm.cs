@@ -421,8 +421,8 @@ namespace SELRABEX.UI
                 form.ShowDialog();
                 tbl.FillMembers();
             }
-            else if (e.Member == "Program" || e.Member == "ProgramDate") {
-                // Assumes the client has a remote id; .Value throws when RemoteId is null.
+            else if ((e.Member == "Program" || e.Member == "ProgramDate") && client.RemoteId.HasValue) {
+                // Programs are the cloud's: a client with no remote id has none to edit.
                 ClientLockInProviderListForm form = new ClientLockInProviderListForm(client.RemoteId.Value, () => CMN.Adapt.Open, false, 1);
                 form.ShowDialog();
                 // The providers are reloaded after the dialog closes and sorted by date so the
@@ -636,7 +636,7 @@ namespace SELRABEX.UI
                     tbl.get("btnPriorClient").Enabled = true;
                     tbl.get("btnPriorClient").Tag = clientIds_[id - 1];
                 }
-                if( id < clientIds_.Count - 1) {
+                if( id >= 0 && id < clientIds_.Count - 1) {
                     tbl.get("btnNextClient").Enabled = true;
                     tbl.get("btnNextClient").Tag = clientIds_[id + 1];
                 }

@@ -89,7 +89,7 @@ namespace SELRABEX
       Letter.Load( DBUtils.OpenConnection, date_.AddMonths( -1 ), date_.AddMonths( 2 ), lt );
       foreach( var bo in lt ) letters_.Add( bo.Id, bo );
       Sql.BaseObject<SELRABEXVisit>.List_t pssl = new Sql.BaseObject<SELRABEXVisit>.List_t();
-      bool gjj = SELRABEXVisit.LoadList( DBUtils.OpenConnection, new DTime( date_ ), new DTime( to_ ), pssl );
+      SELRABEXVisit.LoadList( DBUtils.OpenConnection, new DTime( date_ ), new DTime( to_ ), pssl );
       foreach( var bo in pssl ) {
         // Visits that carry a non-empty Code are left off this screen.
         if( !String.IsNullOrEmpty( bo.Code ) ) continue;
@@ -98,17 +98,16 @@ namespace SELRABEX
       Sql.BaseObject<SELRABEXVisit>.Dict2_t pd = psslist_.GetDict( true );
       List<uint> ids = new List<uint>();
       var alist = Client.NameOrdered( Client.AllClients().ToArray() );
-      List<uint> ppss = new List<uint>();
-      foreach( uint n in Programs ) ppss.Add( n );
+      List<uint> programIds = new List<uint>();
+      foreach( uint n in Programs ) programIds.Add( n );
       // A client is listed only when they have a visit in the range and are active, on at least
       // one day, under one of the selected programs.
       foreach( var c in alist ) {
         if( pd.ContainsKey( c.Id ) ) {
-          uint cId = c.Id;
           for( DateTime now = date_; now <= to_; now = now.AddDays( 1 ) ) {
             if( !c.Active( now ) ) continue;
             uint prg = c.Program( now );
-            if( ppss.Contains( prg ) ) {
+            if( programIds.Contains( prg ) ) {
               ids.Add( c.Id );
               break;
             }
@@ -132,7 +131,7 @@ namespace SELRABEX
         gvTable.Rows[ index ].Cells[ "cDate" ].Tag = Client.Get( id, false );
         for( DateTime now = date_; now <= to_; now = now.AddDays( 1 ) ) {
           uint prg = c.Program( now );
-          if( !ppss.Contains( prg ) ) continue;
+          if( !programIds.Contains( prg ) ) continue;
           ReportNote n1 = ReportNote.Get( id, now, notes_ );
           foreach( var x in psslist_.Get( id, now, true ) ) {
             index = gvTable.Rows.Add();
@@ -235,8 +234,8 @@ namespace SELRABEX
     {
       bool succ = true;
       string err = "";
-      var dbo = DBUtils.OpenConnection;
-      var tran = DBUtils.BeginTransaction( dbo );
+      var conn = DBUtils.OpenConnection;
+      var tran = DBUtils.BeginTransaction( conn );
       ReportNote.List_t tosave = new ReportNote.List_t();
       foreach( var client in notes_.Keys ) {
         foreach( var dt in notes_[ client ].Keys ) {
@@ -246,7 +245,7 @@ namespace SELRABEX
         }
       }
       foreach( var note in tosave ) {
-        succ = note.DBSave( dbo, tran, ref err );
+        succ = note.DBSave( conn, tran, ref err );
         if( !succ ) {
           break;
         }
@@ -282,16 +281,16 @@ namespace SELRABEX
     /// </summary>
     private List<uint> Programs {
       get {
-        var selrabex = new List<uint>();
+        var programIds = new List<uint>();
         int indx = cobProviders.SelectedIndex;
         for( int i = 0; i < cobProviders.Items.Count; i++ ) {
           var mp = ( cobProviders.Items[ i ] as KeyItem ).Value as Billing.MedicaidProvider;
           if( mp != null ) {
             if( indx == 0 || indx == i )
-              selrabex.Add( mp.DBId );
+              programIds.Add( mp.DBId );
           }
         }
-        return selrabex;
+        return programIds;
       }
     }
     private void button2_Click( object sender, EventArgs e )
@@ -345,8 +344,8 @@ namespace SELRABEX
           // the grid is reloaded only after a commit.
           if( dr == DialogResult.OK || dr == DialogResult.Abort ) {
             bool success = true;
-            var dbo = DBUtils.OpenConnection;
-            var tran = DBUtils.BeginTransaction( dbo );
+            var conn = DBUtils.OpenConnection;
+            var tran = DBUtils.BeginTransaction( conn );
             string err = "";
             if( dr == DialogResult.OK ) {
               if( rn == null ) {
@@ -362,12 +361,12 @@ namespace SELRABEX
               // inserted after the delete runs.
               string sql = "delete from report_notes where id <> {3} and client = {0} and (date>= {1} and date<={2} or dateto>={1} and dateto <={2} or date<{1} and dateto>{2})";
               sql = string.Format( sql, c.Id, SqlMacros.SqlValue( f.From ), SqlMacros.SqlValue( f.To ), rn.Id );
-              int rowsAffected = Sql.DeleteRows( SqlMacros.QueryCommand( sql, dbo, tran ), ref err );
-              success = rn.DBSave( dbo, tran, ref err );
+              Sql.DeleteRows( SqlMacros.QueryCommand( sql, conn, tran ), ref err );
+              success = rn.DBSave( conn, tran, ref err );
             }
             else if( dr == DialogResult.Abort ) {
               if( rn != null && rn.Id != 0 ) {
-                success = rn.DBDelete( dbo, tran, ref err );
+                success = rn.DBDelete( conn, tran, ref err );
               }
             }
             if( success ) {

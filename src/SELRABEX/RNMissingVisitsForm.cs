@@ -125,9 +125,9 @@ namespace SELRABEX
             IDbTransaction tr = DBUtils.BeginTransaction(conn);
             string mess = "";
             bool success = true;
-            foreach (RNVisit rep in list)
+            foreach (RNVisit visit in list)
             {
-                success = rep.DBSave(conn, tr, ref mess);
+                success = visit.DBSave(conn, tr, ref mess);
                 if (!success)
                     break;
             }
@@ -145,16 +145,16 @@ namespace SELRABEX
         private void btnOK_Click(object sender, EventArgs e)
         {
             AffectedClientIds = new List<uint>();
-            List<RNVisit> reps = rows_.Where(r => r.Checked).Select(x => x.Visit).ToList();
+            List<RNVisit> visits = rows_.Where(r => r.Checked).Select(x => x.Visit).ToList();
             // Set before DBSaveMessage, which saves these same objects.
-            reps.ForEach(x => x.Status = RNVisit.Statuses.Planned);
+            visits.ForEach(x => x.Status = RNVisit.Statuses.Planned);
 
-            bool success = DBSaveMessage(reps, DBUtils.OpenConnection);
+            bool success = DBSaveMessage(visits, DBUtils.OpenConnection);
             if (success)
             {
                 // Filled only after a commit. OK is returned either way, so an empty list here
                 // means nothing was saved.
-                AffectedClientIds.AddRange(reps.Select(x => x.ClientId));
+                AffectedClientIds.AddRange(visits.Select(x => x.ClientId));
             }
             DialogResult = DialogResult.OK;
             Close();

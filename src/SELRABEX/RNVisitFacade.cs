@@ -71,12 +71,12 @@ namespace SELRABEX
 				// visit is found on that exact calendar date.
 				if (data.PreviousVisitDate != null)
 				{
-					var sft = SVVisit.Find( item.ClientId, data.PreviousVisitDate.Value.Date );
+					var svForm = SVVisit.Find( item.ClientId, data.PreviousVisitDate.Value.Date );
 
-					if (sft != null)
+					if (svForm != null)
 					{
-						sft.LoadFields( conn, true );
-						data.PreviousSVForm = sft.ToJSON();
+						svForm.LoadFields( conn, true );
+						data.PreviousSVForm = svForm.ToJSON();
 					}
 				}
 
@@ -208,20 +208,20 @@ namespace SELRABEX
 						continue;
 					}
 
-					var sft = SVVisit.Find( rn.ClientId, rn.Date );
+					var svForm = SVVisit.Find( rn.ClientId, rn.Date );
 					var trn = DBUtils.BeginTransaction( conn );
 					string error = "";
 
 					// An existing SV form on that date is replaced: delete and insert share one
 					// transaction, so a failed save leaves the old form in place.
-					if ( sft != null )
+					if ( svForm != null )
 					{
-						result = sft.Delete( conn, trn, ref error );
+						result = svForm.Delete( conn, trn, ref error );
 					}
 
 					if ( result )
 					{
-						sft = new SVVisit()
+						svForm = new SVVisit()
 						{
 							ClientId = rn.ClientId,
 							UserRecord = (uint)CommonUserService.Current.UserId,
@@ -229,9 +229,9 @@ namespace SELRABEX
 							Date = rn.Date.Date,
 						};
 
-						sft.FromJSON( item.SVForm );
+						svForm.FromJSON( item.SVForm );
 
-						result = sft.Save( conn, trn, ref error );
+						result = svForm.Save( conn, trn, ref error );
 					}
 
 					if ( result )

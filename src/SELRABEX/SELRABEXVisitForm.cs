@@ -195,7 +195,7 @@ namespace SELRABEX
             using ShiftForm sf = new ShiftForm(visit_.Shift);
             if (sf.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                Shift ash = visit_.Shift.Copy;
+                Shift oldShift = visit_.Shift.Copy;
                 // Keep a copy so the previous shift can be restored if the week check rejects the
                 // new one.
                 if (visit_.Shift != sf.Shift) criticalChanges = true;
@@ -203,7 +203,7 @@ namespace SELRABEX
                 string mess = "";
                 if (!week_.CheckVisit(visit_, ref mess))
                 {
-                    visit_.Shift = ash;
+                    visit_.Shift = oldShift;
                     MessageBox.Show(mess);
                 }
                 btnShift.Text = visit_.Shift.IntervalInfo;
@@ -244,13 +244,13 @@ namespace SELRABEX
             {
                 // On a failed week check the old client is restored without a message.
                 // criticalChanges stays set either way.
-                uint ac = visit_.ClientId;
+                uint oldClientId = visit_.ClientId;
                 visit_.ClientId = clf.ClientId;
                 criticalChanges = true;
                 string mess = "";
                 if (!week_.CheckVisit(visit_, ref mess))
                 {
-                    visit_.ClientId = ac;
+                    visit_.ClientId = oldClientId;
                 }
                 else
                 {

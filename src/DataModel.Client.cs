@@ -1411,12 +1411,12 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
         public TBTest()
         {
         }
-        public TBTest(uint client, DateTime date, bool xray, bool ok)
+        public TBTest(uint client, DateTime date, bool xray, bool positive)
         {
             this.ClientId = client;
             this.Date = date;
             set("xray", xray ? 1 : 0);
-            set("result", ok ? 1 : 0);
+            set("result", positive ? 1 : 0);
         }
         public DateTime Date
         {
@@ -1447,7 +1447,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
             if (ok)
             {
                 foreach (TBTest t in ls)
-                    items.Add((IClientItem)t);
+                    items.Add(t);
             }
             return ok;
         }
@@ -1516,7 +1516,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
             public override Common.DataItem Create(System.Data.IDataReader r)
             {
                 EnrollItem ret = new EnrollItem();
-                return ret.Read(r) ? (Common.DataItem)ret : null;
+                return ret.Read(r) ? ret : null;
             }
             public override Common.DataItem Create()
             {
@@ -1589,7 +1589,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
             public override Common.DataItem Create(System.Data.IDataReader r)
             {
                 HoldItem ret = new HoldItem();
-                return ret.Read(r) ? (Common.DataItem)ret : null;
+                return ret.Read(r) ? ret : null;
             }
             public override Common.DataItem Create()
             {
@@ -1740,8 +1740,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
         public bool LoadRecords(IDbConnection conn, IDbTransaction tran)
         {
             records_.Clear();
-            bool ok = CCPRecordManager.Manager.Load(this.Id, conn, records_);
-            return ok;
+            return CCPRecordManager.Manager.Load(this.Id, conn, records_);
         }
 
         #endregion Records
@@ -1753,9 +1752,9 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
             bool ok = Sql.LoadList<Common.DataItem>(CMN.DB.Select("select * from client_ccp where client = " + cl.Id.ToString(), conn), ls, new Factory());
             if (ok)
             {
-                foreach (CCP draft in ls)
+                foreach (CCP plan in ls)
                 {
-                    cl.Profile.AddItem((Common.DataItem)draft);
+                    cl.Profile.AddItem(plan);
                 }
             }
             return ok;
@@ -1858,7 +1857,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
             public override Common.DataItem Create(System.Data.IDataReader r)
             {
                 CCP ret = new CCP();
-                return ret.Read(r) ? (Common.DataItem)ret : null;
+                return ret.Read(r) ? ret : null;
             }
             public override Common.DataItem Create()
             {
@@ -1892,8 +1891,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
         /// </summary>
         public override string ToXML(string tag, string fields = null)
         {
-            string xml = "";
-            xml = "<" + tag + " id='" + Id.ToString() + "'>"
+            string xml = "<" + tag + " id='" + Id.ToString() + "'>"
                     + "<root>" + System.Convert.ToBase64String(CMN.Utils.PackRecord(DbValues)) + "</root>";
             foreach (Schedule.Line line in Lines)
             {
@@ -1990,10 +1988,10 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
                         {
                             if (!dict.ContainsKey(j))
                                 dict[j] = new List<string>();
-                            string i = line.Interval;
-                            if (i.Length > 0)
+                            string interval = line.Interval;
+                            if (interval.Length > 0)
                             {
-                                dict[j].Add(i);
+                                dict[j].Add(interval);
                             }
                         }
                     }
@@ -2064,8 +2062,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
                     }
                 }
             }
-            string res = string.Join(" | ", lines.ToArray());
-            return res;
+            return string.Join(" | ", lines.ToArray());
         }
 
         /// <summary>
@@ -2088,8 +2085,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
                     }
                 }
             }
-            string res = DTime.ToTime(total);
-            return res;
+            return DTime.ToTime(total);
         }
 
         /// <summary>
@@ -2100,7 +2096,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
             get
             {
                 List<DayOfWeek> days = new List<DayOfWeek>();
-                List<string> hours = new List<string>();
+                List<string> dayNames = new List<string>();
                 foreach (Schedule.Line scheduleLine in lines_)
                 {
                     if (scheduleLine.TotalLength != 0)
@@ -2110,13 +2106,12 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
                             if (scheduleLine.WeekPlan(j) == 'H' && !days.Contains((DayOfWeek)j))
                             {
                                 days.Add((DayOfWeek)j);
-                                hours.Add(DTime.WeekDayNames3[j]);
+                                dayNames.Add(DTime.WeekDayNames3[j]);
                             }
                         }
                     }
                 }
-                string total = days.Count.ToString() + " day(s) per week (" + string.Join(",", hours.ToArray()) + ")";
-                return total;
+                return days.Count.ToString() + " day(s) per week (" + string.Join(",", dayNames.ToArray()) + ")";
             }
         }
 
@@ -2137,7 +2132,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
                         {
                             if (line.WeekPlan(j) == 'H')
                             {
-                                units += (uint)(line.TotalLength);
+                                units += line.TotalLength;
                             }
                         }
                     }
@@ -2356,8 +2351,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
             {
                 get
                 {
-                    uint mlt = getUInt("monthlimit", 0);
-                    return (MonthLimitType)mlt;
+                    return (MonthLimitType)getUInt("monthlimit", 0);
                 }
             }
             public override uint GetHistoryType() { return (uint)(Common.HistoryRecord.HistoryType.ClientScheduleLine); }
@@ -2421,10 +2415,10 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
                 string wd = string.Join(",", days.ToArray());
 
                 // MonthLimitType.All has an empty label, so no month note is added.
-                string m1 = MonthLimit(MLT).Name;
-                if (m1.Length > 0)
+                string monthLabel = MonthLimit(MLT).Name;
+                if (monthLabel.Length > 0)
                 {
-                    wd += " (" + m1 + ")";
+                    wd += " (" + monthLabel + ")";
                 }
                 if (wd.Length < 35)
                 {
@@ -2441,7 +2435,6 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
             {
                 get
                 {
-                    string res = "";
                     List<string> days = new List<string>();
                     for (int j = 0; j < 7; j++)
                     {
@@ -2450,8 +2443,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
                             days.Add(DTime.WeekDayNames3[j]);
                         }
                     }
-                    res = string.Join(",", days.ToArray());
-                    return res;
+                    return string.Join(",", days.ToArray());
                 }
             }
 
@@ -2475,10 +2467,10 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
                     }
                     string wd = string.Join(",", days.ToArray());
 
-                    string m1 = MonthLimit(MLT).Name;
-                    if (m1.Length > 0)
+                    string monthLabel = MonthLimit(MLT).Name;
+                    if (monthLabel.Length > 0)
                     {
-                        wd += " (" + m1 + ")";
+                        wd += " (" + monthLabel + ")";
                     }
                     if (wd.Length < 35) wd += new string(' ', 35 - wd.Length);
                     res += wd;
@@ -2620,7 +2612,7 @@ public class Client : Sql.IdObject<Client>, KDC.DomainModel.Cloud.Common.ILocalC
             public override Common.DataItem Create(System.Data.IDataReader r)
             {
                 Schedule ret = new Schedule();
-                return ret.Read(r) ? (Common.DataItem)ret : null;
+                return ret.Read(r) ? ret : null;
             }
             public override Common.DataItem Create()
             {

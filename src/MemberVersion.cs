@@ -70,7 +70,7 @@ public class MemberVersion : Sql.IdObject<MemberVersion>
         return "member_versions";
     }
     /// <summary>
-    /// Rebuilds the whole cache from member_versions. Entries already in cache_ are discarded even
+    /// Rebuilds the whole cache from member_versions. Entries already in cd_ are discarded even
     /// if the load fails.
     /// </summary>
     public static bool Load(IDbConnection conn)

@@ -83,11 +83,11 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
 
                         rnpi.Visit = gbyc[clientid][i];
                         rnpi.UnitsPerWeek = cln.UnitsPerWeek(rnpi.Visit.Date);
-                        double dTotalHours = Common.StepType.Steps[cln.DefaultUnit(rnpi.Visit.Date)].Time.TotalHours;
+                        double unitHours = Common.StepType.Steps[cln.DefaultUnit(rnpi.Visit.Date)].Time.TotalHours;
                         // Weekly care hours decide the cadence: 6 or fewer hours allow 90 days,
                         // more allow 60. For example, 0.25 h units at 20 units/week give 5 h, so
                         // 90 days; at 28 units/week they give 7 h, so 60 days.
-                        rnpi.Interval = ((dTotalHours * rnpi.UnitsPerWeek) <= 6) ? 90 : 60;
+                        rnpi.Interval = ((unitHours * rnpi.UnitsPerWeek) <= 6) ? 90 : 60;
                         // Days are truncated. Two visits on the same date give 0.
                         rnpi.PreviousInterval = (i == 0) ? -1 : (int)(rnpi.Visit.Date - gbyc[clientid][i - 1].Date).TotalDays;
                         rnpi.NextInterval = (i == gbyc[clientid].Count - 1) ? -1 : (int)(gbyc[clientid][i + 1].Date - rnpi.Visit.Date).TotalDays;
@@ -130,8 +130,8 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
 
                         rnpi.Visit = gbyc[clientid][i];
                         rnpi.UnitsPerWeek = cln.UnitsPerWeek(rnpi.Visit.Date);
-                        double dTotalHours = Common.StepType.Steps[cln.DefaultUnit(rnpi.Visit.Date)].Time.TotalHours;
-                        rnpi.Interval = ((dTotalHours * rnpi.UnitsPerWeek) <= 6) ? 90 : 60;
+                        double unitHours = Common.StepType.Steps[cln.DefaultUnit(rnpi.Visit.Date)].Time.TotalHours;
+                        rnpi.Interval = ((unitHours * rnpi.UnitsPerWeek) <= 6) ? 90 : 60;
                         rnpi.PreviousInterval = (i == 0) ? -1 : (int)(rnpi.Visit.Date - gbyc[clientid][i - 1].Date).TotalDays;
                         rnpi.NextInterval = (i == gbyc[clientid].Count - 1) ? -1 : (int)(gbyc[clientid][i + 1].Date - rnpi.Visit.Date).TotalDays;
 
@@ -253,20 +253,20 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
             Sql.BaseObject<RNVisit>.List_t vl = Get(v.ClientId, v.Date, true);
             if (vl.Count > 0)
             {
-                foreach (RNVisit tk in vl)
+                foreach (RNVisit other in vl)
                 {
                     // Shift is assumed non-null on both visits. A visit with no step or length has
                     // a null Shift and would throw here.
-                    if (tk.Shift.Info == v.Shift.Info)
+                    if (other.Shift.Info == v.Shift.Info)
                     {
                         res = 1;
-                        if (tk.Status != v.Status || tk.EmployeeId != v.EmployeeId)
+                        if (other.Status != v.Status || other.EmployeeId != v.EmployeeId)
                         {
                             res = 3;
                             break;
                         }
                     }
-                    else if (Shift.Conflicted(tk.Shift, v.Shift))
+                    else if (Shift.Conflicted(other.Shift, v.Shift))
                     {
                             res = 2;
                             break;
@@ -288,13 +288,13 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
             if (res && visit.ClientId != 0)
             {
                 Sql.BaseObject<RNVisit>.List_t vl = Get(visit.ClientId, visit.Date, true);
-                foreach (RNVisit tk in vl)
+                foreach (RNVisit other in vl)
                 {
                     // The visit does not collide with itself. Unsaved entries (Id 0), including
                     // missing-visit placeholders, are ignored.
-                    if (tk.Id == visit.Id || tk.Id == 0)
+                    if (other.Id == visit.Id || other.Id == 0)
                         continue;
-                    if (Shift.Conflicted(tk.Shift, visit.Shift))
+                    if (Shift.Conflicted(other.Shift, visit.Shift))
                     {
                         res = false;
                         err = string.Format("Client {0} already busy in interval {1} on {2}", Client.Get(visit.ClientId, false).FullName,
@@ -307,11 +307,11 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
             if (res && visit.EmployeeId != 0)
             {
                 Sql.BaseObject<RNVisit>.List_t vl = Get(visit.EmployeeId, visit.Date, false);
-                foreach (RNVisit tk in vl)
+                foreach (RNVisit other in vl)
                 {
-                    if (tk.Id == visit.Id || tk.Id == 0)
+                    if (other.Id == visit.Id || other.Id == 0)
                         continue;
-                    if (Shift.Conflicted(tk.Shift, visit.Shift))
+                    if (Shift.Conflicted(other.Shift, visit.Shift))
                     {
                         res = false;
                         err = string.Format("Employee {0} already busy in interval {1} on {2}", Employee.Get(visit.EmployeeId).FullName,
@@ -460,15 +460,15 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
 
     public string[] ClientText(int maxcount)
     {
-        string samp = Docs.Count > 0? " (files)":"";
-        string[] res = { SubTypeTitle + samp, Shift.IntervalInfo, EmployeeId > 0 ? Employee.Get(EmployeeId).FullName : " " };
+        string filesMark = Docs.Count > 0? " (files)":"";
+        string[] res = { SubTypeTitle + filesMark, Shift.IntervalInfo, EmployeeId > 0 ? Employee.Get(EmployeeId).FullName : " " };
         return res;
     }
 
     public string[] EmployeeText(int maxcount)
     {
-        string samp = Docs.Count > 0 ? " (files)" : "";
-        string[] res = { SubTypeTitle + samp, Shift.IntervalInfo, ClientId > 0 ? Client.Get(ClientId, false).FullName : " " };
+        string filesMark = Docs.Count > 0 ? " (files)" : "";
+        string[] res = { SubTypeTitle + filesMark, Shift.IntervalInfo, ClientId > 0 ? Client.Get(ClientId, false).FullName : " " };
         return res;
     }
 
@@ -607,14 +607,14 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
         query = string.Format(query, visit.ClientId, DB.Format.Value(visit.Date));
 
         Sql.BaseObject<RNVisit>.List_t res = new Sql.BaseObject<RNVisit>.List_t();
-        var gs_res = Sql.LoadList(SqlMacros.QueryCommand(query, conn), res);
+        var loaded = Sql.LoadList(SqlMacros.QueryCommand(query, conn), res);
 
-        if (gs_res && res.Any())
+        if (loaded && res.Any())
             prevVisit = res.First();
         else
             prevVisit = null;
 
-        return gs_res;
+        return loaded;
     }
 
     /// <summary>
@@ -623,7 +623,6 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
     /// </summary>
     public static bool LoadList(IDbConnection conn, uint client, uint employee, DTime from, DTime to, Sql.BaseObject<RNVisit>.List_t visits, List<int> clientIds = null)
     {
-        bool res = true;
         if (clientIds != null && !clientIds.Any())
         {
             visits.Clear();
@@ -648,11 +647,10 @@ public class RNVisit : Sql.IdObject<RNVisit>, IVisit
             query += " where " + string.Join(" and ", wl.ToArray());
         query += " order by date ";
 
-        res = Sql.LoadList(SqlMacros.QueryCommand(query, conn), visits);
-        return res;
+        return Sql.LoadList(SqlMacros.QueryCommand(query, conn), visits);
     }
 
-    // nields below ---------
+    // fields below ---------
     public uint ClientId
     {
         get { return getUInt("client"); }

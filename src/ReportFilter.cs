@@ -33,11 +33,11 @@ public class ReportFilter
     #region [-- program --]
 
     public enum ProgramDepend { None, Single, Several};
-    ProgramDepend programs_ = ProgramDepend.None;
+    ProgramDepend programDepend_ = ProgramDepend.None;
 
     public ProgramDepend GetProgramDepend
     {
-        get { return programs_; }
+        get { return programDepend_; }
     }
     #endregion
     #region [-- client --]
@@ -107,9 +107,9 @@ public class ReportFilter
     #region [-- doctor --]
     ComboBox doctors_ = null;
 
-    public void SetDoctorDepend(ComboBox loc)
+    public void SetDoctorDepend(ComboBox doctors)
     {
-        doctors_ = loc;
+        doctors_ = doctors;
     }
 
     public bool DoctorDepend
@@ -139,30 +139,30 @@ public class ReportFilter
         ProgramSeveral_SOURCE2 = source2;
         ProgramSeveral_SOURCE3 = source3;
         ProgramSeveral_SOURCE4 = source4;
-        programs_ = ProgramDepend.Several;
+        programDepend_ = ProgramDepend.Several;
     }
 
     public void SetProgramsDepend(CheckedListBox programs)
     {
         SeveralPrograms_ = programs;
-        programs_ = ProgramDepend.Several;
+        programDepend_ = ProgramDepend.Several;
     }
 
     public void SetProgramsDepend(ComboBox program)
     {
         ProgramSingle_combo = program;
-        programs_ = ProgramDepend.Single;
+        programDepend_ = ProgramDepend.Single;
     }
 
     #endregion
 
     #region [-- interval --]
     public enum TimeDepend { None, Day, Month, Interval };
-    TimeDepend interval_ = TimeDepend.None;
+    TimeDepend timeDepend_ = TimeDepend.None;
 
     public TimeDepend GetTimeDepend
     {
-        get { return interval_; }
+        get { return timeDepend_; }
     }
 
     DateTimePicker TimeDay = null, TimeMonth = null, TimeIntervalFrom = null, TimeIntervalTo = null;
@@ -176,11 +176,11 @@ public class ReportFilter
         {
             case TimeDepend.Day:
                 TimeDay = dtp;
-                interval_ = td;
+                timeDepend_ = td;
                 break;
             case TimeDepend.Month:
                 TimeMonth = dtp;
-                interval_ = td;
+                timeDepend_ = td;
                 break;
         }
     }
@@ -191,7 +191,7 @@ public class ReportFilter
     public void SetTimeDepend(DateTimePicker from, DateTimePicker to)
     {
         TimeIntervalFrom = from; TimeIntervalTo = to;
-        interval_ = TimeDepend.Interval;
+        timeDepend_ = TimeDepend.Interval;
     }
 
     public DTime Day
@@ -255,9 +255,7 @@ public class ReportFilter
         get
         {
             if (ProgramSingle_combo == null) return 0;
-            int prog = (int)((ProgramSingle_combo.SelectedItem as MedicaidProvider).DBId);
-
-            return prog;
+            return (int)((ProgramSingle_combo.SelectedItem as MedicaidProvider).DBId);
         }
     }
 }

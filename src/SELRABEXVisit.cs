@@ -70,9 +70,7 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
     {
         get
         {
-            int t = getInt("subType", 0);
-
-            return (PCSSubType)t;
+            return (PCSSubType)getInt("subType", 0);
         }
         set
         {
@@ -181,9 +179,9 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
         string result = "";
         for (int i = 0; i < texts.Count; i++)
         {
-            SizeF bs = g.MeasureString(texts[i], f);
+            SizeF sz = g.MeasureString(texts[i], f);
 
-            if (i == 0 || bs.Width <= width)
+            if (i == 0 || sz.Width <= width)
                 result = texts[i];
         }
 
@@ -233,7 +231,7 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
 
     public override uint GetHistoryType()
     {
-        return 4;
+        return (uint)HistoryRecord.HistoryType.SELRABEXVisit;
     }
 
     /// <summary>
@@ -242,48 +240,48 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
     /// </summary>
     public List<string> Texts( bool byclient )
     {
-        List<string> tts = new List<string>();
+        List<string> texts = new List<string>();
 
-        String t1 = Shift.Length.ToString() + "U";
-        String t3 = "";
+        String slen = Shift.Length.ToString() + "U";
+        String sfull = "";
 
         if (Status == Statuses.Cancelled)
         {
             // A cancelled visit without a reason shows "?" instead of its units.
-            t1 = "?";
+            slen = "?";
             if (Reason != 0)
             {
-                t1 = CancelReason.Find(Reason).Code;
-                t3 = t1 + " - " + CancelReason.Find(Reason).Name;
+                slen = CancelReason.Find(Reason).Code;
+                sfull = slen + " - " + CancelReason.Find(Reason).Name;
             }
         }
 
-        String t2 = t1 + " - ";
+        String name = slen + " - ";
 
         if (byclient && EmployeeId != 0)
-            t2 += Employee.Get(EmployeeId).FullName;
+            name += Employee.Get(EmployeeId).FullName;
 
         if (!byclient && ClientId != 0)
-            t2 += Client.Get(ClientId).FullName;
+            name += Client.Get(ClientId).FullName;
 
-        String t4 = t2 + "<";
-        t4 += Shift.IntervalInfo + ">";
+        String nameandinterval = name + "<";
+        nameandinterval += Shift.IntervalInfo + ">";
 
-        tts.Add(t1);
-        if (t3.Length > 0)
-            tts.Add(t3);
+        texts.Add(slen);
+        if (sfull.Length > 0)
+            texts.Add(sfull);
 
-        tts.Add(t2);
-        tts.Add(t4);
+        texts.Add(name);
+        texts.Add(nameandinterval);
 
         if (ClientId != 0)
         {
-            string t5 = t4 + ", ";
-            t5 += Client.Get(ClientId).FullAddress;
-            tts.Add(t5);
+            string nameandintervalandaddress = nameandinterval + ", ";
+            nameandintervalandaddress += Client.Get(ClientId).FullAddress;
+            texts.Add(nameandintervalandaddress);
         }
 
-        return tts;
+        return texts;
     }
 
     public bool InvalidUnitType { get; set; }
@@ -368,12 +366,12 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
     {
         get
         {
-            Client pp = Client.Get(ClientId);
-            Employee bb = Employee.Get(EmployeeId);
+            Client cl = Client.Get(ClientId);
+            Employee em = Employee.Get(EmployeeId);
 
             return string.Format("PCS VISIT [{1}]->[{0}]",
-                pp == null ? "" : pp.FullName,
-                bb == null ? "" : bb.FullName);
+                cl == null ? "" : cl.FullName,
+                em == null ? "" : em.FullName);
         }
     }
 
@@ -387,7 +385,6 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
     public static bool LoadList(IDbConnection conn, uint client, uint employee,
         DTime from, DTime to, List_t visits)
     {
-        bool ok = true;
         string cmdText = "select * from selrabex_visits ";
         // Both date bounds are inclusive and compared on the date part only.
         cmdText += " where date >= " + SqlMacros.SqlValue(from.Date.Date);
@@ -396,15 +393,13 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
             cmdText += " and client = " + client.ToString();
         if (employee != 0)
             cmdText += " and employee = " + employee.ToString();
-        ok = Sql.LoadList<SELRABEXVisit>(SqlMacros.QueryCommand(cmdText, conn, null), visits);
-
-        return ok;
+        return Sql.LoadList<SELRABEXVisit>(SqlMacros.QueryCommand(cmdText, conn, null), visits);
     }
 
     public uint ClientId
     {
         get { return getUInt("client"); }
-        set { @set("client", (uint)value); }
+        set { @set("client", value); }
     }
 
     public uint EmployeeId
@@ -450,7 +445,7 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
         {
             if (value == null)
             {
-                @set("step", (uint?)null);
+                @set("step", null);
                 // Clearing the shift stores a null step, so Step reads back as 0 and Shift as
                 // null.
                 @set("start", 0);
@@ -573,14 +568,14 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
                             visit.Shift = v.Shift.Copy;
                             visit.Status = SELRABEXVisit.Statuses.Planned;
 
-                            // For personal unit type, step 3 becomes step 4 with twice the units;
-                            // 4 units of step 3 become 8 of step 4.
+                            // For the 15-minute unit type, step 3 becomes step 4 with twice the
+                            // units; 4 units of step 3 become 8 of step 4.
                             if (unitType == PCSUnitType.UNIT_15_MIN)
                             {
-                                if (visit.Step == 3)
+                                if (visit.Step == (uint)StepType.Type.Min30)
                                 {
                                     visit.Units = visit.Units * 2;
-                                    visit.Step = 4;
+                                    visit.Step = (uint)StepType.Type.Min15;
                                 }
                             }
 
@@ -645,7 +640,7 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
         /// </summary>
         public int FindLike(SELRABEXVisit v)
         {
-            int count = 0;
+            int match = 0;
 
             List_t visits = Get(v.ClientId, v.Date, true);
             if (visits.Count > 0)
@@ -654,12 +649,12 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
                 {
                     if (visit.Shift.Info == v.Shift.Info)
                     {
-                        count = 1;
+                        match = 1;
 
                         if (visit.Status != v.Status ||
                             visit.EmployeeId != v.EmployeeId)
                         {
-                            count = 3;
+                            match = 3;
                             break;
                         }
 
@@ -670,13 +665,13 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
 
                     if (Shift.Conflicted(visit.Shift, v.Shift))
                     {
-                        count = 2;
+                        match = 2;
                         break;
                     }
                 }
             }
 
-            return count;
+            return match;
         }
 
         public bool Contains(uint person, bool byclient)
@@ -758,8 +753,8 @@ public class SELRABEXVisit : IdObject < SELRABEXVisit >, IVisit
     {
         public override SELRABEXVisit Create(IDataReader r)
         {
-            SELRABEXVisit imp = new SELRABEXVisit();
-            return imp.Read(r) ? imp : null;
+            SELRABEXVisit ret = new SELRABEXVisit();
+            return ret.Read(r) ? ret : null;
         }
         public override SELRABEXVisit Create()
         {

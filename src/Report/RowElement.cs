@@ -13,13 +13,11 @@ namespace Report
         /// </summary>
         public override void Print(Graphics g, RectangleF rec, ref RectangleF real)
         {
-            SizeF ms = HintMaxSize(rec.Size);
-
             float mh = 0;
             float xoff = 0;
             float yoff = 0;
 
-            List<float> border_par = new List<float>();
+            List<float> dividers = new List<float>();
             foreach (BaseElement el in children_)
             {
                 RectangleF r = new RectangleF();
@@ -27,7 +25,7 @@ namespace Report
                 xoff += (r.Width + space);
                 // A divider sits in the middle of each gap; the entry after the last child is not
                 // drawn.
-                border_par.Add(xoff - space / 2);
+                dividers.Add(xoff - space / 2);
                 if (r.Height > mh)
                     mh = r.Height;
             }
@@ -46,9 +44,9 @@ namespace Report
             {
                 float x = real.Left;
                 using Pen pen = new Pen(DrawBrush, borderw);
-                for (int i = 0; i < border_par.Count - 1; i++)
+                for (int i = 0; i < dividers.Count - 1; i++)
                 {
-                    float l = border_par[i];
+                    float l = dividers[i];
                     g.DrawLine(pen, new PointF(x + l, real.Top), new PointF(x + l, real.Bottom));
                 }
             }

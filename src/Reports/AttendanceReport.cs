@@ -73,8 +73,7 @@ namespace Reports
             // as a page break.
             foreach (uint u in cl.Keys)
             {
-                Client cx = new Client(ProgramManager.ProgramFullName(u), "", "");
-                clients_.Add(cx);
+                clients_.Add(new Client(ProgramManager.ProgramFullName(u), "", ""));
                 clients_.AddRange(cl[u]);
                 clients_.Add(null);
             }
@@ -290,8 +289,8 @@ namespace Reports
                 {
                     // A program header row prints nothing itself. It renames the page title, which
                     // keeps the header cell shown on this page in step with the clients below it.
-                    Text productName = headerRow.GetCell(2, 0).Element as Text;
-                    if (productName != null) productName.Value = "PCS ATTENDANCE - "+c.LastName;
+                    Text titleText = headerRow.GetCell(2, 0).Element as Text;
+                    if (titleText != null) titleText.Value = "PCS ATTENDANCE - "+c.LastName;
                     programName = c.LastName;
                     headerRow.Columns[2].AdjustWidthByCell(0, e.Graphics);
                     currentClient++;
@@ -301,7 +300,7 @@ namespace Reports
                     // Clients with no enroll date, or one outside the month, get a single blank
                     // row across all week columns plus Allow and Total. The admission cell appears
                     // only for admissions within this month.
-                    DTime cCheckDate=c.EnrollDate(to, true);
+                    DTime enrollDate=c.EnrollDate(to, true);
 
                     int tableRow = w.Rows.Count;
 
@@ -311,7 +310,7 @@ namespace Reports
 
                     Sql.BaseObject<DataItem>.List_t schedule = Client.Schedule.ItemsOnDate(from, to, c.Profile);
 
-                    if (cCheckDate == null || !DTime.IsBetween(cCheckDate.Date, from, to))
+                    if (enrollDate == null || !DTime.IsBetween(enrollDate.Date, from, to))
                     {
                         w.Add(weekSingleCol+1, tableRow, " ", "");
                         w.GetCell(weekSingleCol+1, tableRow).ColSpan = weeks.Count+2;
@@ -324,9 +323,9 @@ namespace Reports
                             DateTime start = weeks[id][0];
                             DateTime end = weeks[id][1];
 
-                            if (DTime.IsBetween(cCheckDate.Date, start, end))
+                            if (DTime.IsBetween(enrollDate.Date, start, end))
                             {
-                                string ad = "Admitted: " + DTime.ToMMddyyyy(cCheckDate, "/");
+                                string ad = "Admitted: " + DTime.ToMMddyyyy(enrollDate, "/");
                                 DTime firstServDate = null;
                                 foreach (Client.Schedule day in schedule)
                                 {
@@ -334,7 +333,7 @@ namespace Reports
                                     // Begin Services is the earliest schedule start on or after
                                     // the admission date. Schedules that start earlier are
                                     // ignored.
-                                    if (firstDayOfSchedule == null || firstDayOfSchedule.Date < cCheckDate.Date) continue;
+                                    if (firstDayOfSchedule == null || firstDayOfSchedule.Date < enrollDate.Date) continue;
                                     if (firstServDate == null || (firstDayOfSchedule != null && firstDayOfSchedule.Date < firstServDate.Date))
                                         firstServDate = firstDayOfSchedule;
                                 }
@@ -369,7 +368,7 @@ namespace Reports
                     {
                         // Schedules dated before the enroll date are skipped, and with no enroll
                         // date no units are counted at all. Allow and Total then show 0.
-                        if (cCheckDate == null || day.Date.Date < cCheckDate.Date) continue;
+                        if (enrollDate == null || day.Date.Date < enrollDate.Date) continue;
 
                         uint rowToBill = 0, rowBilled = 0;
                         
@@ -532,10 +531,10 @@ namespace Reports
                     // Week columns share whatever width is left after the name, Allow and Total
                     // columns. This is recomputed after each client, because those columns may
                     // have grown.
-                    float usedWidth = w.Width - w.Columns[0].Width-w.Columns[weekTableCol].Width-w.Columns[weekTableCol+1].Width;
+                    float weeksWidth = w.Width - w.Columns[0].Width-w.Columns[weekTableCol].Width-w.Columns[weekTableCol+1].Width;
                     for (int i = 0; i < weeks.Count; i++)
                     {
-                        w.Columns[i+1].Width = usedWidth / weeks.Count;
+                        w.Columns[i+1].Width = weeksWidth / weeks.Count;
                     }
                     for (int i = tableRow; i < w.Rows.Count; i++)
                     {

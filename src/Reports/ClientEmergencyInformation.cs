@@ -109,7 +109,7 @@ namespace Reports
                 t = table.AddObjectRow(0, table.Rows.Count, new object[] { "PHONE#:", styleSimple, cp.Phone1 ?? "", styleData, " ", "", cp.Phone2 ?? "", styleData, " ", "" }, e.Graphics);
                 
                 var cIns = ClientInsuranceService.Get(client_);
-                string[] fieldsInsurance = new string[] {
+                string[] fields = new string[] {
                         "DATE OF BIRTH:",
                         DTime.ToMMddyyyy(client_.getDate("DBirth"), "/"),
                         " ",
@@ -124,7 +124,7 @@ namespace Reports
 
                 t = table.AddTable(0, 5, 2);
                 t.Width = table.Width;
-                for (int i = 0; i < fieldsInsurance.Length; i++)
+                for (int i = 0; i < fields.Length; i++)
                 {
                     // Fields fill the insurance grid row by row, five columns wide. The ten
                     // entries give two rows: DOB/SSN on row 0 and Medicaid/Medicare on row 1.
@@ -132,7 +132,7 @@ namespace Reports
                     // here, since k stays below 5.
                     int k = i % t.Columns.Count;
                     int j = i / t.Columns.Count;
-                    t.Add(k, j, fieldsInsurance[i], (k == 1 || k == 4 || k == 7) ? styleData : styleSimple);
+                    t.Add(k, j, fields[i], (k == 1 || k == 4 || k == 7) ? styleData : styleSimple);
                     t.Columns[k].AdjustWidthByCell(j, e.Graphics);
                 }
                 // Column 2 is the spacer between the two field pairs. It is set to a fixed width
@@ -259,7 +259,7 @@ namespace Reports
                 var c1 = ClientContactService.Get(client_, 1) ?? new ClientContact();
                 var c2 = ClientContactService.Get(client_, 2) ?? new ClientContact();
 
-                fieldsInsurance = new[] {
+                fields = new[] {
                         "NAME:", c1.Name, " ",
                         "RELATIONSHIP:", c1.Relation,
                         "PHONE# (H)    ", c1.HomePhone, " ", "(W)", c1.WorkPhone,
@@ -273,7 +273,7 @@ namespace Reports
 
                 t = table.AddTable(0, 5, 4);
                 t.Width = table.Width;
-                for (int i = 0; i < fieldsInsurance.Length; i++)
+                for (int i = 0; i < fields.Length; i++)
                 {
                     // Fields fill the contact grid row by row, five columns wide, so field i goes
                     // to column i % 5 and row i / 5. For example, i = 11 is "c1.FullAddress" at
@@ -291,7 +291,7 @@ namespace Reports
                     // Пустые ячейки между
                     if (k > 1 && (j == 2 || j == 5)) continue;
 
-                    var cell = t.Add(k, j, fieldsInsurance[i], style);
+                    t.Add(k, j, fields[i], style);
                     // The address spans columns 1 to 4. This is why the three "" fillers after
                     // each address are never added.
                     if (k == 1 && (j == 2 || j == 5)) t.GetCell(k, j).ColSpan = 4;
@@ -318,8 +318,7 @@ namespace Reports
                 // Each diagnosis becomes a key/description row. The final true argument on the row
                 // call differs from the other rows; its effect belongs to RepTable and is not
                 // interpreted here.
-                var diagns = client_.ICDCodes(dt_, true);
-                foreach (var de in diagns)
+                foreach (var de in client_.ICDCodes(dt_, true))
                 {
                     table.AddObjectRow(0, table.Rows.Count, new object[] { de.Key, styleData, de.Value.ToUpper(), styleSimple }, e.Graphics, true);
                 }

@@ -73,8 +73,8 @@ namespace Reports
             // inside it.
             var clients = Client.ActiveClients(from_, to_);
             clients = Client.NameOrdered(clients.ToArray());
-            var selrabex_clients = new BaseObject<Client>.List_t();
-            var rn_clients  = new BaseObject<Client>.List_t();
+            var rn_clients = new BaseObject<Client>.List_t();
+            var selrabex_clients  = new BaseObject<Client>.List_t();
 
             clients_.Clear();
             foreach (var client in clients)
@@ -85,26 +85,24 @@ namespace Reports
                 if (program == 0) program = client.Program(to_);
 
                 var ps = MedicaidProvider.FindByDBId(program);
-                // The list names are crossed here: RN-type clients go into selrabex_clients and
-                // SELRABEX-type clients into rn_clients. The print order below depends on this, so
-                // rename the lists and the comments together. Clients whose provider is not found,
-                // or whose type is neither, are left out of the report.
+                // Clients whose provider is not found, or whose type is neither, are left out of the
+                // report.
                 if (ps?.ProviderType == MedicaidProviderType.ProviderTypeRN)
                 {
-                    selrabex_clients.Add(client);
+                    rn_clients.Add(client);
                 }
                 else if (ps?.ProviderType == MedicaidProviderType.ProviderTypeSELRABEX)
                 {
-                    rn_clients.Add(client);
+                    selrabex_clients.Add(client);
                 }
             }
 
             // SELRABEX Providers first
-            clients_.AddRange(rn_clients);
-            // separator, when both groups have clients
-            if (rn_clients.Count > 0 && selrabex_clients.Count > 0) clients_.Add(null);
-            // RN Providers last 
             clients_.AddRange(selrabex_clients);
+            // separator, when both groups have clients
+            if (selrabex_clients.Count > 0 && rn_clients.Count > 0) clients_.Add(null);
+            // RN Providers last 
+            clients_.AddRange(rn_clients);
 
 
             var pssvisits = new BaseObject<SELRABEXVisit>.List_t();
@@ -247,13 +245,13 @@ namespace Reports
                 table.Columns[0].AdjustWidthByCell(beginRow, e.Graphics);
                 table.Rows[beginRow].Height = rowHeight;
 
-                var dictSELRABEXVisits = new Dictionary<int, List<string>>();
+                var dictScheduled = new Dictionary<int, List<string>>();
                 var dictStaff = new Dictionary<int, List<string>>();
 
                 // One list is kept per weekday index 0..6 to match the DayOfWeek columns.
                 for (int key = 0; key <= 6; key++)
                 {
-                    dictSELRABEXVisits[key] = new List<string>();
+                    dictScheduled[key] = new List<string>();
                     dictStaff[key] = new List<string>();
                 }
 
@@ -262,17 +260,17 @@ namespace Reports
                 {
                     int weekDayIndex = (int)dt.DayOfWeek;
                     // Add schedule
-                    Client.Schedule visitOnDate = c.Active(dt) ? Client.Schedule.ItemOnDate(dt, c.Profile) : null;
+                    Client.Schedule scheduleOnDate = c.Active(dt) ? Client.Schedule.ItemOnDate(dt, c.Profile) : null;
                     // A date with no schedule, or when the client is inactive, gets no scheduled
                     // units; its actual visits are still shown.
-                    if (visitOnDate != null)
-                    foreach (Client.Schedule.Line line in visitOnDate.Lines)
+                    if (scheduleOnDate != null)
+                    foreach (Client.Schedule.Line line in scheduleOnDate.Lines)
                     {
                         // Only lines that have length and carry 'H' in the plan for this weekday
                         // add a units entry, for example "4U".
                         if (line.TotalLength > 0 && line.WeekPlan(weekDayIndex) == 'H')
                         {
-                            dictSELRABEXVisits[weekDayIndex].Add(line.TotalLength.ToString() + "U");
+                            dictScheduled[weekDayIndex].Add(line.TotalLength.ToString() + "U");
                         }
                     }
 
@@ -336,12 +334,12 @@ namespace Reports
                 // Create rows in table visit and staff time
                 for (int key = 0; key <= 6; key++)
                 {
-                    // Visits
-                    for (int i = 0; i < dictSELRABEXVisits[key].Count; i++)
+                    // Scheduled units
+                    for (int i = 0; i < dictScheduled[key].Count; i++)
                     {
                         // Scheduled units fill the top rows of the day column, and staff entries
                         // continue right below them.
-                        table.Add(1 + key, beginRow + i, dictSELRABEXVisits[key][i], styleBold + ";align:center");
+                        table.Add(1 + key, beginRow + i, dictScheduled[key][i], styleBold + ";align:center");
                         table.Rows[beginRow + i].Height = rowHeight;
                         table.GetCell(1 + key, beginRow + i).leftBorderWidth = 0.01f;
                         table.GetCell(1 + key, beginRow + i).rightBorderWidth = 0.01f;
@@ -350,15 +348,15 @@ namespace Reports
                     // Staff
                     for (int i = 0; i < dictStaff[key].Count; i++)
                     {
-                        table.Add(1 + key, beginRow + i + dictSELRABEXVisits[key].Count, dictStaff[key][i], styleSmall + ";align:center");
-                        table.Rows[beginRow + i + dictSELRABEXVisits[key].Count].Height = rowHeight;
-                        table.GetCell(1 + key, beginRow + i + dictSELRABEXVisits[key].Count).leftBorderWidth = 0.01f;
-                        table.GetCell(1 + key, beginRow + i + dictSELRABEXVisits[key].Count).rightBorderWidth = 0.01f;
+                        table.Add(1 + key, beginRow + i + dictScheduled[key].Count, dictStaff[key][i], styleSmall + ";align:center");
+                        table.Rows[beginRow + i + dictScheduled[key].Count].Height = rowHeight;
+                        table.GetCell(1 + key, beginRow + i + dictScheduled[key].Count).leftBorderWidth = 0.01f;
+                        table.GetCell(1 + key, beginRow + i + dictScheduled[key].Count).rightBorderWidth = 0.01f;
                     }
 
                     // The block height is the tallest day column, or the name and phone lines if
                     // those are taller.
-                    if (rows < dictSELRABEXVisits[key].Count + dictStaff[key].Count) rows = dictSELRABEXVisits[key].Count + dictStaff[key].Count;
+                    if (rows < dictScheduled[key].Count + dictStaff[key].Count) rows = dictScheduled[key].Count + dictStaff[key].Count;
                 }
 
                 // The rows no day list filled are added, so the name and phone lines have theirs.

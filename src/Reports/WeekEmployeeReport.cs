@@ -56,13 +56,13 @@ namespace Reports
             Table n = t.AddTable(0, t.Rows.Count, 8, 1);
             n.Width = t.Width;
             // construct table interface
-            float heightPerLeft = 4.5f;
+            float gridHeight = 4.5f;
             n.Columns[0].Width = 0.5f;
             List<TimeSpan[]> times = week_.Times;
             // With no time slots, hourly slots from 8:00 to 23:00 are used. This changes
             // week_.Times itself, so the default stays for later prints.
             if (times.Count == 0) for (int hour = 8; hour < 23; hour++) times.Add(new TimeSpan[] { new TimeSpan(hour, 0, 0), new TimeSpan(hour + 1, 0, 0) });
-            float heightPerHour = heightPerLeft / times.Count;
+            float heightPerHour = gridHeight / times.Count;
 
             int row = 1;
             List<TimeSpan> len = new List<TimeSpan>();
@@ -80,33 +80,33 @@ namespace Reports
                 Table h = n.AddTable(1 + (int)date.DayOfWeek, 1, 1, 1);
                 h.Width = n.Columns[1 + (int)date.DayOfWeek].Width;
                 h.outerBorderWidth = 0.01f;
-                Dictionary<TimeSpan, object> row_h = new Dictionary<TimeSpan, object>();
-                Dictionary<TimeSpan, TimeSpan> e_row_h = new Dictionary<TimeSpan, TimeSpan>();
+                Dictionary<TimeSpan, object> visitByStart = new Dictionary<TimeSpan, object>();
+                Dictionary<TimeSpan, TimeSpan> endByStart = new Dictionary<TimeSpan, TimeSpan>();
 
                 foreach (SELRABEXVisit pv in week_.SELRABEX.Get(week_.EmployeeId, date, false))
                 {
                     // Keys are shift start times shared across SELRABEX, RN and office visits. Of two
                     // visits starting at the same time on one day, the later one listed is drawn.
-                    row_h[pv.Shift.StartTime] = pv;
-                    e_row_h[pv.Shift.StartTime] = pv.Shift.EndTime;
+                    visitByStart[pv.Shift.StartTime] = pv;
+                    endByStart[pv.Shift.StartTime] = pv.Shift.EndTime;
                     len[(int)date.DayOfWeek] += pv.Shift.EndTime - pv.Shift.StartTime;
                 }
 
                 foreach (RNVisit pv in week_.RN.Get(week_.EmployeeId, date, false))
                 {
-                    row_h[pv.Shift.StartTime] = pv;
-                    e_row_h[pv.Shift.StartTime] = pv.Shift.EndTime;
+                    visitByStart[pv.Shift.StartTime] = pv;
+                    endByStart[pv.Shift.StartTime] = pv.Shift.EndTime;
                     len[(int)date.DayOfWeek] += pv.Shift.EndTime - pv.Shift.StartTime;
                 }
 
                 foreach (EmpVisit pv in week_.EMP.Get(week_.EmployeeId, date))
                 {
-                    row_h[pv.Shift.StartTime] = pv;
-                    e_row_h[pv.Shift.StartTime] = pv.Shift.EndTime;
+                    visitByStart[pv.Shift.StartTime] = pv;
+                    endByStart[pv.Shift.StartTime] = pv.Shift.EndTime;
                     len[(int)date.DayOfWeek] += pv.Shift.EndTime - pv.Shift.StartTime;
                 }
 
-                List<TimeSpan> keys = row_h.Keys.ToList();
+                List<TimeSpan> keys = visitByStart.Keys.ToList();
                 keys.Sort();
 
                 TimeSpan start = times[0][0];
@@ -130,10 +130,10 @@ namespace Reports
 
                     usedHeight += Math.Max(row_heigth, 0);
 
-                    float current_heigth = (float)(e_row_h[keys[i]] - keys[i]).TotalHours * heightPerHour;
+                    float current_heigth = (float)(endByStart[keys[i]] - keys[i]).TotalHours * heightPerHour;
                     usedHeight += current_heigth;
 
-                    object shift = row_h[keys[i]];
+                    object shift = visitByStart[keys[i]];
                     string t_start_end = "";
                     if (shift is SELRABEXVisit) t_start_end = Client.Get((shift as SELRABEXVisit).ClientId).FullName + "\n" + (shift as SELRABEXVisit).Shift.IntervalInfo;
                     if (shift is RNVisit) t_start_end = Client.Get((shift as RNVisit).ClientId).FullName + "\n" + (shift as RNVisit).Shift.IntervalInfo;
@@ -164,17 +164,17 @@ namespace Reports
             }
             // add length of work
             int lr = n.Rows.Count;
-            TimeSpan totalLEn = TimeSpan.Zero;
+            TimeSpan totalLen = TimeSpan.Zero;
             for (var date = week_.DateFrom; date <= week_.DateTo; date = date.AddDays(1))
             {
                 // Each day's nested table spans all time-slot rows of the outer grid.
                 n.GetCell(1 + (int)date.DayOfWeek, 1).RowSpan = times.Count;
                 n.Add(1 + (int)date.DayOfWeek, lr, DTime.ToTime(len[(int)date.DayOfWeek]), style + ";align:center");
                 n.GetCell(1 + (int)date.DayOfWeek, lr).outerBorderWidth = 0.01f;
-                totalLEn += len[(int)date.DayOfWeek];
+                totalLen += len[(int)date.DayOfWeek];
             }
 
-            n.Add(0, lr, DTime.ToTime(totalLEn), styleData);
+            n.Add(0, lr, DTime.ToTime(totalLen), styleData);
 
             lr = n.Rows.Count;
             // add additional cells

@@ -172,11 +172,11 @@ namespace Reports
 
             while (y > 0 && currentEmployee < employees_.Count)
             {
-                Employee e_ = employees_[currentEmployee];
+                Employee emp = employees_[currentEmployee];
 
                 // This list holds no separator, so this branch is reached only when Employee.Get
                 // returned null; that entry is skipped and a new page starts.
-                if (e_ == null)
+                if (emp == null)
                 {
                     currentEmployee++;
                     e.HasMorePages = true;
@@ -186,13 +186,13 @@ namespace Reports
                 int rows = 1;
                 int beginRow = table.Rows.Count;
                 
-                string employeeNameAndPhone = e_.FullName;
+                string employeeNameAndPhone = emp.FullName;
 
                 // Phones that end in ")" after trimming spaces and dashes are treated as empty.
-                string phone1 = e_.getString("phone1").Trim(new char[] { ' ', '-' });
+                string phone1 = emp.getString("phone1").Trim(new char[] { ' ', '-' });
                 if (phone1.EndsWith(")")) phone1 = "";
 
-                string phone2 = e_.getString("phone2").Trim(new char[] { ' ', '-' });
+                string phone2 = emp.getString("phone2").Trim(new char[] { ' ', '-' });
                 if (phone2.EndsWith(")")) phone2 = "";
                 
                 if (phone1.Length > 0)
@@ -226,7 +226,7 @@ namespace Reports
 
                     // false selects lookup by employee here; the client report passes true to look
                     // up by client.
-                    foreach (var v in pssvisits_.Get(e_.Id, dt, false))
+                    foreach (var v in pssvisits_.Get(emp.Id, dt, false))
                     {
                         dictClients[dayIndex].Add(v.Shift.IntervalInfo);
                         if (v.ClientId != 0)
@@ -262,7 +262,7 @@ namespace Reports
                         }
                     }
                     // Add RNVisits
-                    foreach (var v in rnvisits_.Get(e_.Id, dt, false))
+                    foreach (var v in rnvisits_.Get(emp.Id, dt, false))
                     {
                         // RN client names are never split, unlike SELRABEX names.
                         dictClients[dayIndex].Add(v.Shift.IntervalInfo);

@@ -114,9 +114,7 @@ namespace SELRABEX.UI
             {
                 // Always reloads from the database, so stepping to a client or reassigning a
                 // remote link shows fresh data rather than a cached copy.
-                client = null; 
-                if (client == null)
-                    client = Client.Load((int)id);
+                client = Client.Load((int)id);
 
                 // Setting this before Fill matters: the setter toggles read-only on identity
                 // fields, and it only does so when the value actually changes.
@@ -170,7 +168,7 @@ namespace SELRABEX.UI
             // Handlers are attached with blockSignals raised so no setter can write to the
             // database during wiring.
             blockSignals = true;
-            tbl.get("btnPackages").Click += ClientForm_Click;
+            tbl.get("btnPackages").Click += btnPackages_Click;
             tbl.get("btnProgressNote").Click += ProgressNote_Click;
 
             tbl.GetDateMember += new DateFieldTable.GetDateEvent(tbl_GetDateMember);
@@ -240,7 +238,7 @@ namespace SELRABEX.UI
             RemoteClient();
         }
 
-        private void ClientForm_Click(object sender, EventArgs e)
+        private void btnPackages_Click(object sender, EventArgs e)
         {
             Persistence.Facade.Cloud.Common.RemoteUserFacade.OpenIncomingPackages(client.RemoteId);
         }
@@ -629,16 +627,16 @@ namespace SELRABEX.UI
             tbl.get("btnNextClient").Enabled = false;
           
             if ( clientIds_.Count > 0 ){
-                int id = clientIds_.IndexOf( client.Id);
+                int index = clientIds_.IndexOf( client.Id);
                 // Example: clientIds_ = [5, 9, 12] and client 9 gives index 1, so Prior gets Tag 5
                 // and Next gets Tag 12.
-                if ( id > 0) {
+                if ( index > 0) {
                     tbl.get("btnPriorClient").Enabled = true;
-                    tbl.get("btnPriorClient").Tag = clientIds_[id - 1];
+                    tbl.get("btnPriorClient").Tag = clientIds_[index - 1];
                 }
-                if( id >= 0 && id < clientIds_.Count - 1) {
+                if( index >= 0 && index < clientIds_.Count - 1) {
                     tbl.get("btnNextClient").Enabled = true;
-                    tbl.get("btnNextClient").Tag = clientIds_[id + 1];
+                    tbl.get("btnNextClient").Tag = clientIds_[index + 1];
                 }
             }
             return true;

@@ -24,7 +24,7 @@ namespace SELRABEX.UI
         /// Id of the shown employee; the employee property reloads through Employee.Get on every
         /// access.
         /// </summary>
-        private uint emp = 0;
+        private uint employeeId = 0;
         private TableLayoutFormat tableFormat = null;
         DateFieldTable tbl = new DateFieldTable();
         /// <summary>
@@ -46,7 +46,7 @@ namespace SELRABEX.UI
         bool blockSignals = false;
         private ToolTip tt = new ToolTip();
 
-        private Employee employee { get { return Employee.Get(emp); } }
+        private Employee employee { get { return Employee.Get(employeeId); } }
 
         public EmployeeForm()
         {
@@ -99,7 +99,7 @@ namespace SELRABEX.UI
         {
             if (ok)
             {
-                emp = id;
+                employeeId = id;
                 return Fill();
             }
             return false;
@@ -312,10 +312,7 @@ namespace SELRABEX.UI
             {
                 // Tag holds the neighbour id set by Fill.
                 uint id = Convert.ToUInt32(b.Tag);
-                bool ok = LoadEmployee(id);
-                if (!ok)
-                {
-                }
+                LoadEmployee(id);
             }
         }
 

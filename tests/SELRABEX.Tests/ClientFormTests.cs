@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using SELRABEX.UI;
 using Xunit;
+using static Forms;
 
 public class ClientFormTests
 {
@@ -33,25 +34,9 @@ public class ClientFormTests
         return form;
     }
 
-    static T Find<T>(Control parent, string name) where T : Control
-    {
-        return (T)parent.Controls.Find(name, true).Single();
-    }
-
-    static T Get<T>(object o, string field)
-    {
-        return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-    }
-
     static void Call(object o, string method)
     {
         o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[0]);
-    }
-
-    static void Edit(Control c, string text)
-    {
-        c.Text = text;
-        typeof(Control).GetMethod("OnValidated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
     }
 
     static long Count(string sql)
@@ -224,8 +209,8 @@ public class ClientFormTests
 
             Dialog(() => Find<Button>(form, "HoldDateButton").PerformClick(), f =>
             {
-                Get<DateTimePicker>(f, "date_").Value = new DateTime(2025, 6, 1);
-                Get<TextBox>(f, "comment_").Text = "hospital";
+                Field<DateTimePicker>(f, "date_").Value = new DateTime(2025, 6, 1);
+                Field<TextBox>(f, "comment_").Text = "hospital";
                 Click(f, "Add");
             });
             Assert.Equal("hospital|admin", Db.Scalar("select concat_ws('|', comment, userupdate) from client_hold where client = 1 and value = 1 and date = '2025-06-01'"));
@@ -234,8 +219,8 @@ public class ClientFormTests
 
             Dialog(() => Find<Button>(form, "DischargeDateButton").PerformClick(), f =>
             {
-                Get<DateTimePicker>(f, "date_").Value = new DateTime(2025, 7, 1);
-                Get<ComboBox>(f, "state_").SelectedIndex = 1;
+                Field<DateTimePicker>(f, "date_").Value = new DateTime(2025, 7, 1);
+                Field<ComboBox>(f, "state_").SelectedIndex = 1;
                 Click(f, "Add");
             });
             Assert.Equal(1L, Count("select count(*) from client_enroll where client = 1 and value = 0 and date = '2025-07-01'"));
@@ -251,12 +236,12 @@ public class ClientFormTests
         {
             Func<string, string, int> save = (start, units) => Dialog(() => Find<Button>(form, "ScheduleLinesButton").PerformClick(), f =>
             {
-                if (Get<ListBox>(f, "schedules_").Items.Count == 0)
+                if (Field<ListBox>(f, "schedules_").Items.Count == 0)
                 {
-                    Get<DateTimePicker>(f, "date_").Value = new DateTime(2025, 3, 1);
+                    Field<DateTimePicker>(f, "date_").Value = new DateTime(2025, 3, 1);
                     Click(f, "New schedule");
                 }
-                DataGridView lines = Get<DataGridView>(f, "lines_");
+                DataGridView lines = Field<DataGridView>(f, "lines_");
                 lines.Rows.Clear();
                 lines.Rows.Add("S5125", false, true, false, true, false, false, false, start, units, "All");
                 lines.Rows.Add("T1019", false, false, false, false, false, true, false, "1:00 PM", "4", "First");
@@ -285,8 +270,8 @@ public class ClientFormTests
         {
             Dialog(() => Find<Button>(form, "ICD10Button").PerformClick(), f =>
             {
-                Get<DateTimePicker>(f, "date_").Value = new DateTime(2025, 2, 1);
-                Get<TextBox>(f, "codes_").Text = "J44.9,I10";
+                Field<DateTimePicker>(f, "date_").Value = new DateTime(2025, 2, 1);
+                Field<TextBox>(f, "codes_").Text = "J44.9,I10";
                 Click(f, "Add");
             });
             Assert.Equal("7|2025-02-01|J44.9,I10", Db.Scalar("select concat_ws('|', client, startdate, icd) from client_icd"));
@@ -294,8 +279,8 @@ public class ClientFormTests
 
             Dialog(() => Find<Button>(form, "ProgramButton").PerformClick(), f =>
             {
-                Get<DateTimePicker>(f, "date_").Value = new DateTime(2025, 4, 1);
-                Get<ComboBox>(f, "program_").SelectedIndex = 1;
+                Field<DateTimePicker>(f, "date_").Value = new DateTime(2025, 4, 1);
+                Field<ComboBox>(f, "program_").SelectedIndex = 1;
                 Click(f, "Add");
             });
             Assert.Equal("7|2025-04-01|2", Db.Scalar("select concat_ws('|', client, date, lockinprovider) from client_lockin_providers"));
@@ -305,11 +290,11 @@ public class ClientFormTests
             Func<string, int> plan = pcp => Dialog(() => Find<Button>(form, "CCPToButton").PerformClick(), f =>
             {
                 Click(f, "New plan");
-                Get<DateTimePicker>(f, "from_").Value = new DateTime(2025, 5, 1);
-                Get<DateTimePicker>(f, "to_").Value = new DateTime(2026, 4, 30);
-                Get<DateTimePicker>(f, "to_").Checked = true;
-                Get<TextBox>(f, "pcp_").Text = pcp;
-                Get<DataGridView>(f, "records_").Rows.Add("goal", "walking");
+                Field<DateTimePicker>(f, "from_").Value = new DateTime(2025, 5, 1);
+                Field<DateTimePicker>(f, "to_").Value = new DateTime(2026, 4, 30);
+                Field<DateTimePicker>(f, "to_").Checked = true;
+                Field<TextBox>(f, "pcp_").Text = pcp;
+                Field<DataGridView>(f, "records_").Rows.Add("goal", "walking");
                 Click(f, "Save");
             });
             // A plan that can't be saved leaves neither the plan nor its records.

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Xml;
 using SELRABEX.UI;
 using Xunit;
+using static Forms;
 
 public class EmployeeFormTests
 {
@@ -28,20 +29,6 @@ public class EmployeeFormTests
         form.Show();
         Assert.True(form.LoadEmployee(ids[0]));
         return form;
-    }
-
-    static T Find<T>(Control parent, string name) where T : Control
-    {
-        return (T)parent.Controls.Find(name, true).Single();
-    }
-
-    /// <summary>
-    /// A field edited as the user leaves it.
-    /// </summary>
-    static void Edit(Control c, string text)
-    {
-        c.Text = text;
-        typeof(Control).GetMethod("OnValidated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
     }
 
     /// <summary>

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using SELRABEX;
 using Xunit;
+using static Forms;
 
 public class PCSScreensTests
 {
@@ -31,11 +32,6 @@ public class PCSScreensTests
         foreach (string t in new[] { "letters", "report_notes", "locked_dates", "paid_visits", "company" })
             Db.Exec("delete from " + t);
         Db.Clients(People + sql, Cloud);
-    }
-
-    static T Field<T>(object o, string name)
-    {
-        return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
     }
 
     /// <summary>
